@@ -1,0 +1,7 @@
+namespace Sytatia.Guns.Modifiers
+{
+    public interface Modifier
+    {
+        public void Apply(GunScriptableObject Gun);
+    }
+}

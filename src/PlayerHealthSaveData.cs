@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Sytatia
+{
+    [System.Serializable]
+    public struct PlayerHealthSaveData
+    {
+        public float health;
+    }
+}
