@@ -15,7 +15,7 @@ namespace Sytatia
         public DualBladeSlashDirection SlashDirection { get; }
 
         public bool IsValid => wasCreated &&
-            (Strength == DualBladeAttackStrength.None || SlashDirection != DualBladeSlashDirection.None);
+            (Strength == DualBladeAttackStrength.Light || SlashDirection != DualBladeSlashDirection.None);
 
         public DualBladeAttackIntent(
             DualBladeAttackStrength strength,

@@ -17,7 +17,7 @@ namespace Sytatia
                 Ctx.camStateMachine.SlowCam(false);
                if (Ctx.fullyEquipped)
                {
-                   Ctx.PlayDualBladeAnimation(DualBladeAnimationType.Idle, useCrossFade: true);
+                   Ctx.PlayDualBladeAnimation(DualBladeAnimationType.Idle);
                }
                
             }    

@@ -24,8 +24,7 @@ namespace Sytatia
             Ctx.isSlashing = false;
 
             Ctx.PlayDualBladeAnimation(
-                DualBladeAnimationType.ParriedRecoil,
-                useCrossFade: true);
+                DualBladeAnimationType.ParriedRecoil);
 
             Ctx.ableToSlashInMiddleOfAnimation = false;
             recoveryEndTime =

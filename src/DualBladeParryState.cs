@@ -12,7 +12,7 @@ namespace Sytatia
 
         public override void EnterState()
         {
-            Ctx.PlayDualBladeAnimation(DualBladeAnimationType.Parry, useCrossFade: true);
+            Ctx.PlayDualBladeAnimation(DualBladeAnimationType.Parry);
             Ctx.isParrying = true;
             InitializeSubState();
         }

@@ -82,7 +82,7 @@ namespace Sytatia
                 {
                     Ctx.QueueAttackIntent(
                         bufferedNextAttack,
-                        requireChainExtension: true
+                        isChained: true
                     );
 
                     SwitchState(
@@ -109,7 +109,7 @@ namespace Sytatia
             {
                 if (hasBufferedNextAttack)
                 {
-                    Ctx.QueueAttackIntent(bufferedNextAttack, requireChainExtension: true);
+                    Ctx.QueueAttackIntent(bufferedNextAttack, isChained: true);
                     if (bufferedNextAttack.Strength == DualBladeAttackStrength.Heavy)
                     {
                         SwitchState(Factory.HeavySlash());

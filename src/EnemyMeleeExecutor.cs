@@ -336,9 +336,7 @@ namespace Sytatia
             HitResolver.ResolveHit(
                 hitCollider,
                 damage,
-                out HitDefenseResult defenseResult,
-                applyDamage: true,
-                reportParry: true);
+                out HitDefenseResult defenseResult);
 
             HitResolved?.Invoke(damage, defenseResult);
         }

@@ -71,6 +71,7 @@ namespace Sytatia
         private EnemyHealth health;
         private readonly HashSet<AlienEvolutionTrait> appliedTraits = new HashSet<AlienEvolutionTrait>();
         private bool hasBuiltProfile;
+        private float authoredMaximumHealth;
 
         public event System.Action ProfileRebuilt;
         public EnemyRuntimeStats Stats => resolvedStats;
@@ -166,8 +167,9 @@ namespace Sytatia
         private EnemyRuntimeStats BuildFallbackStats()
         {
             EnemyRuntimeStats defaults = EnemyRuntimeStats.Default;
+            if (health != null && authoredMaximumHealth <= 0f) authoredMaximumHealth = health.MaxHealth;
             return new EnemyRuntimeStats(
-                health != null ? health.MaxHealth : defaults.MaximumHealth,
+                health != null ? authoredMaximumHealth : defaults.MaximumHealth,
                 defaults.GroundMoveSpeed,
                 defaults.SprintSpeed,
                 defaults.TurnSpeed,

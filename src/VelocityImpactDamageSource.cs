@@ -140,9 +140,7 @@ namespace Sytatia
             HitResolver.ResolveHit(
                 hitCollider,
                 damage,
-                out defenseResult,
-                presentBlockedFeedback: true,
-                presentParriedFeedback: true);
+                out defenseResult);
             ApplyDefensePhysics(impact, hitCollider, defenseResult);
 
             // A parried hit costs this body no self-damage.

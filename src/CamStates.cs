@@ -1,0 +1,8 @@
+namespace Sytatia
+{
+    internal enum CamStates
+    {
+        idle,
+        aim
+    }
+}

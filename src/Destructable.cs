@@ -1,0 +1,7 @@
+namespace Sytatia
+{
+    public interface Destructable
+    {
+        float CurrentHealth { get; set; }
+    }
+}

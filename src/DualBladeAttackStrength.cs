@@ -1,0 +1,9 @@
+namespace Sytatia
+{
+    public enum DualBladeAttackStrength
+    {
+        None = 0,
+        Light,
+        Heavy
+    }
+}

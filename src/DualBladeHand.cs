@@ -1,0 +1,8 @@
+namespace Sytatia
+{
+    public enum DualBladeHand
+    {
+        Right = 0,
+        Left
+    }
+}

@@ -1,0 +1,14 @@
+namespace Sytatia
+{
+    internal enum DualBladeStates
+    {
+        idle,
+        ready,
+        lightSlash,
+        heavySlash,
+        heavyCharge,
+        parry,
+        parriedRecoil,
+        stow
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sytatia
+{
+    public enum EnemyDefenseMode
+    {
+        Inactive = 0,
+        Guarding,
+        PerfectParryWindow
+    }
+}

@@ -1,0 +1,12 @@
+namespace Sytatia
+{
+    public enum EnemyMeleeExecutionPhase
+    {
+        Disabled,
+        Ready,
+        Startup,
+        DamageWindow,
+        Recovery,
+        Parried
+    }
+}

@@ -1,0 +1,9 @@
+namespace Sytatia
+{
+    public enum EnemyStateRegion
+    {
+        Life,
+        Movement,
+        Action
+    }
+}

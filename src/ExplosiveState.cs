@@ -1,0 +1,9 @@
+namespace Sytatia
+{
+    public enum ExplosiveState
+    {
+        Idle = 0,
+        Primed,
+        Exploded
+    }
+}

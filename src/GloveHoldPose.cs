@@ -1,0 +1,8 @@
+namespace Sytatia
+{
+    public enum GloveHoldPose
+    {
+        Carry = 0,
+        Large
+    }
+}

@@ -1,0 +1,186 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Sytatia
+{
+    /// <summary>
+    /// Owned guns and the active one. Picking up a gun puts the blades away, the mirror of
+    /// DualBladeStateMachine.Pickup.
+    /// </summary>
+    [DisallowMultipleComponent]
+    public class GunStateMachine : MonoBehaviour
+    {
+        [Header("Guns")]
+        [Tooltip("Owned guns: the same assets the pickups hold.")]
+        public List<GunScriptableObject> CurrentGuns = new List<GunScriptableObject>();
+        public GunScriptableObject ActiveGunScriptable;
+
+        [Header("Flags")]
+        public bool isShooting = false;
+        public bool isReloading = false;
+        public bool isIncrementalReloading = false;
+
+        [Header("Save/Load Catalog")]
+        [Tooltip("Every gun asset that can be restored from a save file. IDs must be unique.")]
+        [SerializeField] private List<GunScriptableObject> gunCatalog = new List<GunScriptableObject>();
+        readonly Dictionary<int, GunScriptableObject> gunCatalogLookup = new Dictionary<int, GunScriptableObject>();
+
+        void Awake()
+        {
+            RebuildGunCatalogLookup();
+        }
+
+        void RebuildGunCatalogLookup()
+        {
+            gunCatalogLookup.Clear();
+
+            if (gunCatalog == null)
+                return;
+
+            foreach (var gun in gunCatalog)
+            {
+                if (gun == null)
+                    continue;
+
+                if (gunCatalogLookup.ContainsKey(gun.ID))
+                {
+                    Debug.LogWarning(
+                        $"Gun save catalog contains duplicate ID {gun.ID} ('{gun.name}').",
+                        this);
+                }
+
+                gunCatalogLookup[gun.ID] = gun;
+            }
+        }
+
+        public void Pickup(GunScriptableObject gun)
+        {
+            if (gun == null)
+                return;
+
+            DualBladeStateMachine dbsm = GetComponent<DualBladeStateMachine>();
+            Arsenal am = GetComponent<Arsenal>();
+
+            if (!CurrentGuns.Contains(gun))
+                CurrentGuns.Add(gun);
+
+            if (am.currentMode == Arsenal.WeaponMode.DualBlade && dbsm != null)
+            {
+                dbsm.Despawn(dbsm.ActiveDualBladeScriptable);
+            }
+            am.lastID = am.currentID;
+            am.currentID = gun.ID;
+            am.currentMode = Arsenal.WeaponMode.Gun;
+            ActiveGunScriptable = gun;
+        }
+
+        public void Despawn(GunScriptableObject activeGun)
+        {
+            isShooting = false;
+            isReloading = false;
+            isIncrementalReloading = false;
+            ActiveGunScriptable = null;
+        }
+
+        #region Save and Load System
+        public void SaveData(ref GunSaveData data)
+        {
+            data.ownedGunIDs = new List<int>();
+            data.ammo = new List<GunAmmoSaveData>();
+
+            foreach (var gun in CurrentGuns)
+            {
+                if (gun == null)
+                    continue;
+
+                data.ownedGunIDs.Add(gun.ID);
+                data.ammo.Add(new GunAmmoSaveData()
+                {
+                    gunID = gun.ID,
+                    currentClip = gun.AmmoConfig != null ? gun.AmmoConfig.currentClip : 0,
+                    currentAmmo = gun.AmmoConfig != null ? gun.AmmoConfig.currentAmmo : 0
+                });
+
+                if (!gunCatalogLookup.ContainsKey(gun.ID))
+                {
+                    Debug.LogWarning(
+                        $"Owned gun '{gun.name}' (ID {gun.ID}) is not in the save/load catalog " +
+                        "and cannot be restored after restarting the game.",
+                        this);
+                }
+            }
+
+            data.activeGunID = ActiveGunScriptable != null
+                ? ActiveGunScriptable.ID
+                : -1;
+
+            Arsenal am = GetComponent<Arsenal>();
+            data.currentID = am != null ? am.currentID : -1;
+        }
+
+        public void LoadData(GunSaveData data)
+        {
+            if (gunCatalogLookup.Count == 0)
+                RebuildGunCatalogLookup();
+
+            CurrentGuns.Clear();
+            if (data.ownedGunIDs != null)
+            {
+                foreach (int id in data.ownedGunIDs)
+                {
+                    if (TryGetCatalogGun(id, out var gun) && !CurrentGuns.Contains(gun))
+                        CurrentGuns.Add(gun);
+                }
+            }
+
+            if (data.ammo != null)
+            {
+                foreach (GunAmmoSaveData ammo in data.ammo)
+                {
+                    if (!TryGetCatalogGun(ammo.gunID, out var gun))
+                        continue;
+
+                    if (gun.AmmoConfig == null)
+                        gun.AmmoConfig = new AmmoConfig();
+                    gun.AmmoConfig.currentClip = ammo.currentClip;
+                    gun.AmmoConfig.currentAmmo = ammo.currentAmmo;
+                }
+            }
+
+            Despawn(ActiveGunScriptable);
+            if (data.activeGunID >= 0 && TryGetCatalogGun(data.activeGunID, out var activeGun))
+                ActiveGunScriptable = activeGun;
+
+            // The weapon out at save time comes back: the active gun, otherwise the blades if
+            // they were restored before this call.
+            Arsenal am = GetComponent<Arsenal>();
+            if (am == null)
+                return;
+
+            DualBladeStateMachine dbsm = GetComponent<DualBladeStateMachine>();
+            am.currentID = data.currentID;
+            if (ActiveGunScriptable != null)
+            {
+                if (dbsm != null && dbsm.ActiveDualBladeScriptable != null)
+                    dbsm.Despawn(dbsm.ActiveDualBladeScriptable);
+                am.currentMode = Arsenal.WeaponMode.Gun;
+            }
+            else if (dbsm != null && dbsm.ActiveDualBladeScriptable != null)
+            {
+                am.currentMode = Arsenal.WeaponMode.DualBlade;
+            }
+        }
+
+        bool TryGetCatalogGun(int id, out GunScriptableObject gun)
+        {
+            if (gunCatalogLookup.TryGetValue(id, out gun))
+                return true;
+
+            Debug.LogWarning(
+                $"Saved gun ID {id} is not present in the GunStateMachine save/load catalog.",
+                this);
+            return false;
+        }
+        #endregion
+    }
+}
