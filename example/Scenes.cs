@@ -61,7 +61,7 @@ namespace Sytatia.Example
          *   blades pickup    (0, 1, 3)      3 m ahead
          *   brawler          (0, 1, 9)      9 m ahead, faces the spawn; melee within 1.8 m, guards within 3.5 m
          *   thrower          (-10, 1, 16)   north-west; throws rocks at 3..12 m
-         *   glove station    west: box on a pedestal (-4, 1.45, 0), spear (-4, 1.3, 3), rock (-4, 1.45, -3)
+         *   glove station    west: box on a pedestal (-4, 1.45, 0), spear (-4, 1.25, 3), rock (-4, 1.375, -3)
          *   embeddable wall  x = -12 (z -6..6), 12 m west of the spawn; dash west to stop short of it
          *   crate            (4, 0.5, 3)    breaks into a health and an ammo pickup
          *   vase             (4, 0.3, 5)    breakable
@@ -155,8 +155,8 @@ namespace Sytatia.Example
             level.Vase = Place(vase, new Vector3(4f, 0.3f, 5f));
             level.Barrels = new[] { Place(barrel, new Vector3(6f, 0.6f, 9f)), Place(barrel, new Vector3(7.2f, 0.6f, 9f)) };
             level.Box = Place(box, new Vector3(-4f, 1.45f, 0f));
-            level.Spear = Place(spear, new Vector3(-4f, 1.3f, 3f));
-            level.Rock = Place(rock, new Vector3(-4f, 1.45f, -3f));
+            level.Spear = Place(spear, new Vector3(-4f, 1.25f, 3f));
+            level.Rock = Place(rock, new Vector3(-4f, 1.375f, -3f));
 
             // Enemies: both get the population's traits from the director.
             level.Brawler = Alien("Brawler", new Vector3(0f, 1f, 9f), 180f, a.Brawler, level.Director);
@@ -183,7 +183,7 @@ namespace Sytatia.Example
 
         static void BuildPlayer(Level level, Assets a)
         {
-            GameObject player = Make("Player", null, new Vector3(0f, 1f, 0f), PlayerLayer);
+            GameObject player = Make("Player", null, new Vector3(0f, 1.1f, 0f), PlayerLayer);
             level.Player = player;
             level.Body = player.AddComponent<Rigidbody>();
             level.Body.mass = 1f;
@@ -217,7 +217,7 @@ namespace Sytatia.Example
             arms.AddComponent<CinemachineImpulseSource>();
             Make("Hand IK", arms.transform).AddComponent<Rig>();
             Make("LeftHandIK", arms.transform).AddComponent<TwoBoneIKConstraint>().weight = 1f;
-            GameObject restPos = Make("Rest Pos", arms.transform, new Vector3(0f, -0.2f, 1f), PlayerLayer);
+            GameObject restPos = Make("Rest Pos", arms.transform, new Vector3(0f, -0.1f, 1f), PlayerLayer);
 
             level.Arsenal = arms.AddComponent<Arsenal>();
             level.Blades = arms.AddComponent<DualBladeStateMachine>();

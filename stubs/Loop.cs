@@ -311,16 +311,31 @@ namespace UnityEngine
     // any visibility, declared on the type or a base class, cached per type.
     internal static class Messages
     {
-        private static readonly Dictionary<(Type, string), MethodInfo[]> cache = new Dictionary<(Type, string), MethodInfo[]>();
+        private readonly struct Candidate
+        {
+            internal Candidate(MethodInfo method)
+            {
+                this.method = method;
+                ParameterInfo[] parameters = method.GetParameters();
+                parameterType = parameters.Length == 1 ? parameters[0].ParameterType : null;
+            }
+
+            internal readonly MethodInfo method;
+
+            // Null for a method without parameters.
+            internal readonly Type parameterType;
+        }
+
+        private static readonly Dictionary<(Type, string), Candidate[]> cache = new Dictionary<(Type, string), Candidate[]>();
 
         // Calls the parameterless method if the object's class has one.
         internal static void Call(object target, string name)
         {
-            foreach (MethodInfo method in Find(target.GetType(), name))
+            foreach (Candidate candidate in Find(target.GetType(), name))
             {
-                if (method.GetParameters().Length == 0)
+                if (candidate.parameterType == null)
                 {
-                    Invoke(method, target, null);
+                    Invoke(candidate.method, target, null);
                     return;
                 }
             }
@@ -329,39 +344,39 @@ namespace UnityEngine
         // Calls the method with value if it takes one parameter that fits, or without it if it takes none.
         internal static void Send(object target, string name, object value)
         {
-            foreach (MethodInfo method in Find(target.GetType(), name))
+            foreach (Candidate candidate in Find(target.GetType(), name))
             {
-                ParameterInfo[] parameters = method.GetParameters();
-                if (parameters.Length == 0)
+                Type parameterType = candidate.parameterType;
+                if (parameterType == null)
                 {
-                    Invoke(method, target, null);
+                    Invoke(candidate.method, target, null);
                     return;
                 }
-                Type parameterType = parameters[0].ParameterType;
-                if (parameters.Length == 1 && (value == null ? !parameterType.IsValueType : parameterType.IsInstanceOfType(value)))
+                if (value == null ? !parameterType.IsValueType : parameterType.IsInstanceOfType(value))
                 {
-                    Invoke(method, target, new[] { value });
+                    Invoke(candidate.method, target, new[] { value });
                     return;
                 }
             }
         }
 
-        private static MethodInfo[] Find(Type type, string name)
+        // Nearest class first.
+        private static Candidate[] Find(Type type, string name)
         {
-            if (cache.TryGetValue((type, name), out MethodInfo[] methods))
-                return methods;
-            List<MethodInfo> found = new List<MethodInfo>();
+            if (cache.TryGetValue((type, name), out Candidate[] candidates))
+                return candidates;
+            List<Candidate> found = new List<Candidate>();
             for (Type current = type; current != null && current != typeof(Object); current = current.BaseType)
             {
                 foreach (MethodInfo method in current.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (method.Name == name && !method.IsGenericMethodDefinition && method.GetParameters().Length <= 1)
-                        found.Add(method);
+                        found.Add(new Candidate(method));
                 }
             }
-            methods = found.ToArray();
-            cache[(type, name)] = methods;
-            return methods;
+            candidates = found.ToArray();
+            cache[(type, name)] = candidates;
+            return candidates;
         }
 
         // An exception in game code is logged and the engine goes on, as in Unity.

@@ -142,9 +142,8 @@ namespace UnityEngine
             return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+        // Spherical interpolation; t is not clamped.
+        private static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             float cosine = Dot(a, b);
             if (cosine < 0f)
