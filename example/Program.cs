@@ -198,7 +198,7 @@ namespace Sytatia.Example
             Transform view = level.Camera.transform;
             Vector3 forward = view.forward;
             float yaw = Mathf.Atan2(forward.x, forward.z) * Mathf.Rad2Deg;
-            float pitch = 0f - (float)Math.Asin(Mathf.Clamp(forward.y, -1f, 1f)) * Mathf.Rad2Deg;
+            float pitch = (float)Math.Asin(Mathf.Clamp(forward.y, -1f, 1f)) * Mathf.Rad2Deg + 0f;
             text.AppendLine($"  camera  state {Name(level.Cam.currentState)}  fov {level.Camera.fieldOfView:F1}" +
                 $"  yaw {yaw:F0}  pitch {pitch:F0}");
 

@@ -57,18 +57,18 @@ namespace Sytatia.Example
          * The level, seen from above (x east, z north; the player spawns at the origin facing north,
          * and the mouse turns 0.1 degree per unit: `mouse -900 0` turns left 90 degrees):
          *
-         *   spawn            (0, 1, 0)      facing north (+z), camera at 1.6 m
+         *   spawn            (0, 1.1, 0)    facing north (+z), camera at 1.7 m
          *   blades pickup    (0, 1, 3)      3 m ahead
          *   brawler          (0, 1, 9)      9 m ahead, faces the spawn; melee within 1.8 m, guards within 3.5 m
          *   thrower          (-10, 1, 16)   north-west; throws rocks at 3..12 m
-         *   glove station    west: box on a pedestal (-4, 1.45, 0), spear (-4, 1.25, 3), rock (-4, 1.375, -3)
+         *   glove station    west: box on a pedestal (-4, 1.45, 0), spear (-4, 1.25, -2.5), rock (-4, 1.375, -5)
          *   embeddable wall  x = -12 (z -6..6), 12 m west of the spawn; dash west to stop short of it
          *   crate            (4, 0.5, 3)    breaks into a health and an ammo pickup
          *   vase             (4, 0.3, 5)    breakable
-         *   barrels          (6, 0.6, 9) and (7.2, 0.6, 9): explosives, close enough to chain
-         *   pickups          health (3, 1, -3), pistol ammo (5, 1, -3), pistol (4, 1, -6)
+         *   barrels          (6.5, 0.6, 3) and (7.7, 0.6, 3): explosives east of the crate, close enough to chain
+         *   pickups          a row 3 m south: health (3, 1, -3), pistol ammo (5, 1, -3), pistol (7, 1, -3)
          *   save point       (0, 1, -3)     3 m behind the spawn: turn round and press the interact key
-         *   teleporter       (-6, 1.5, -6)  south-west, back to the menu (build index 0)
+         *   teleporter       (-8, 1.5, -10) south-west, back to the menu (build index 0)
          *   low ceiling      x 6..10, z -1.5..1.5, underside 1.3 m: 6 m east, crouch to pass under it
          *   ledge            the floor ends at x = 12 and drops 3 m to a lower floor (x 12..30)
          */
@@ -86,8 +86,8 @@ namespace Sytatia.Example
             Box("Low Ceiling", null, new Vector3(8f, 1.45f, 0f), new Vector3(4f, 0.3f, 3f), GroundLayer);
             level.Wall = Box("Embeddable Wall", null, new Vector3(-12.25f, 2f, 0f), new Vector3(0.5f, 4f, 12f), EmbeddableLayer);
             Box("Box Pedestal", null, new Vector3(-4f, 0.6f, 0f), new Vector3(1f, 1.2f, 1f), GroundLayer);
-            Box("Spear Pedestal", null, new Vector3(-4f, 0.6f, 3f), new Vector3(1f, 1.2f, 1.6f), GroundLayer);
-            Box("Rock Pedestal", null, new Vector3(-4f, 0.6f, -3f), new Vector3(1f, 1.2f, 1f), GroundLayer);
+            Box("Spear Pedestal", null, new Vector3(-4f, 0.6f, -2.5f), new Vector3(1f, 1.2f, 1.6f), GroundLayer);
+            Box("Rock Pedestal", null, new Vector3(-4f, 0.6f, -5f), new Vector3(1f, 1.2f, 1f), GroundLayer);
 
             // Managers.
             GameObject managers = Make("Managers");
@@ -150,13 +150,13 @@ namespace Sytatia.Example
             level.BladesPickup = Place(blades, new Vector3(0f, 1f, 3f));
             level.HealthPickup = Place(health, new Vector3(3f, 1f, -3f));
             level.AmmoPickup = Place(ammo, new Vector3(5f, 1f, -3f));
-            level.GunPickup = Place(pistol, new Vector3(4f, 1f, -6f));
+            level.GunPickup = Place(pistol, new Vector3(7f, 1f, -3f));
             level.Crate = Place(crate, new Vector3(4f, 0.5f, 3f));
             level.Vase = Place(vase, new Vector3(4f, 0.3f, 5f));
-            level.Barrels = new[] { Place(barrel, new Vector3(6f, 0.6f, 9f)), Place(barrel, new Vector3(7.2f, 0.6f, 9f)) };
+            level.Barrels = new[] { Place(barrel, new Vector3(6.5f, 0.6f, 3f)), Place(barrel, new Vector3(7.7f, 0.6f, 3f)) };
             level.Box = Place(box, new Vector3(-4f, 1.45f, 0f));
-            level.Spear = Place(spear, new Vector3(-4f, 1.25f, 3f));
-            level.Rock = Place(rock, new Vector3(-4f, 1.375f, -3f));
+            level.Spear = Place(spear, new Vector3(-4f, 1.25f, -2.5f));
+            level.Rock = Place(rock, new Vector3(-4f, 1.375f, -5f));
 
             // Enemies: both get the population's traits from the director.
             level.Brawler = Alien("Brawler", new Vector3(0f, 1f, 9f), 180f, a.Brawler, level.Director);
@@ -172,7 +172,7 @@ namespace Sytatia.Example
             level.SavePoint.onInteract = new UnityEngine.Events.UnityEvent();
             level.SavePoint.onInteract.AddListener(() => GameManager.Instance?.SaveGame());
 
-            GameObject teleporter = Make("Teleporter", null, new Vector3(-6f, 1.5f, -6f), IgnoreRaycastLayer);
+            GameObject teleporter = Make("Teleporter", null, new Vector3(-8f, 1.5f, -10f), IgnoreRaycastLayer);
             teleporter.transform.localScale = new Vector3(2f, 3f, 2f);
             teleporter.AddComponent<BoxCollider>().isTrigger = true;
             level.Teleporter = teleporter.AddComponent<SceneTeleporter>();
@@ -286,6 +286,7 @@ namespace Sytatia.Example
             Wire.Set(detector, "stateMachine", owner);
             Wire.Set(detector, "hand", hand);
             Wire.Set(detector, "bladeRadius", 0.12f);
+            Wire.Set(detector, "hittableLayers", (LayerMask)~(1 << IgnoreRaycastLayer));
             Wire.Set(detector, "bladePoints", new[]
             {
                 Make("Base", model.transform).transform,

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Sytatia.Example;
 using UnityEngine;
@@ -33,6 +34,25 @@ namespace Sytatia.Tests
         public static void Play(params string[] lines)
         {
             Assert.True(Program.Run(lines));
+        }
+
+        /// <summary>
+        /// Turns the view toward a point with the mouse (0.1 degree a unit), then holds W until the
+        /// player is within reach of it (horizontally), as a person would walk there.
+        /// </summary>
+        public static void WalkTo(Vector3 point, float within = 0.3f)
+        {
+            Transform player = Scenes.Level.Player.transform;
+            Vector3 to = point - player.position;
+            float turn = (Mathf.Atan2(to.x, to.z) - Mathf.Atan2(player.forward.x, player.forward.z)) * Mathf.Rad2Deg;
+            turn = ((turn % 360f) + 540f) % 360f - 180f;
+            Play("mouse " + (turn * 10f).ToString("F1", CultureInfo.InvariantCulture) + " 0", "hold W");
+            for (int frame = 0; frame < 600 && new Vector2(to.x, to.z).magnitude > within; frame++)
+            {
+                Engine.Step();
+                to = point - player.position;
+            }
+            Play("release W");
         }
     }
 }
