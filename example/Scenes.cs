@@ -63,12 +63,12 @@ namespace Sytatia.Example
          *   thrower          (-10, 1, 16)   north-west; throws rocks at 3..12 m
          *   glove station    west: box on a pedestal (-4, 1.45, 0), spear (-4, 1.25, -2.5), rock (-4, 1.375, -5)
          *   embeddable wall  x = -12 (z -6..6), 12 m west of the spawn; dash west to stop short of it
-         *   crate            (4, 0.5, 3)    breaks into a health and an ammo pickup
+         *   crate            (4, 0.5, 3)    breaks into two pickups drawn from health and pistol ammo
          *   vase             (4, 0.3, 5)    breakable
          *   barrels          (6.5, 0.6, 3) and (7.7, 0.6, 3): explosives east of the crate, close enough to chain
          *   pickups          a row 3 m south: health (3, 1, -3), pistol ammo (5, 1, -3), pistol (7, 1, -3)
          *   save point       (0, 1, -3)     3 m behind the spawn: turn round and press the interact key
-         *   teleporter       (-8, 1.5, -10) south-west, back to the menu (build index 0)
+         *   teleporter       (7, 1.5, -6.5) 3.5 m south of the pistol, back to the menu (build index 0)
          *   low ceiling      x 6..10, z -1.5..1.5, underside 1.3 m: 6 m east, crouch to pass under it
          *   ledge            the floor ends at x = 12 and drops 3 m to a lower floor (x 12..30)
          */
@@ -172,7 +172,7 @@ namespace Sytatia.Example
             level.SavePoint.onInteract = new UnityEngine.Events.UnityEvent();
             level.SavePoint.onInteract.AddListener(() => GameManager.Instance?.SaveGame());
 
-            GameObject teleporter = Make("Teleporter", null, new Vector3(-8f, 1.5f, -10f), IgnoreRaycastLayer);
+            GameObject teleporter = Make("Teleporter", null, new Vector3(7f, 1.5f, -6.5f), IgnoreRaycastLayer);
             teleporter.transform.localScale = new Vector3(2f, 3f, 2f);
             teleporter.AddComponent<BoxCollider>().isTrigger = true;
             level.Teleporter = teleporter.AddComponent<SceneTeleporter>();

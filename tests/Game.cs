@@ -36,23 +36,40 @@ namespace Sytatia.Tests
             Assert.True(Program.Run(lines));
         }
 
-        /// <summary>
-        /// Turns the view toward a point with the mouse (0.1 degree a unit), then holds W until the
-        /// player is within reach of it (horizontally), as a person would walk there.
-        /// </summary>
-        public static void WalkTo(Vector3 point, float within = 0.3f)
+        /// <summary>Turns the view toward a point with the mouse (0.1 degree a unit).</summary>
+        public static void Face(Vector3 point)
         {
             Transform player = Scenes.Level.Player.transform;
             Vector3 to = point - player.position;
             float turn = (Mathf.Atan2(to.x, to.z) - Mathf.Atan2(player.forward.x, player.forward.z)) * Mathf.Rad2Deg;
             turn = ((turn % 360f) + 540f) % 360f - 180f;
-            Play("mouse " + (turn * 10f).ToString("F1", CultureInfo.InvariantCulture) + " 0", "hold W");
-            for (int frame = 0; frame < 600 && new Vector2(to.x, to.z).magnitude > within; frame++)
+            Play("mouse " + (turn * 10f).ToString("F1", CultureInfo.InvariantCulture) + " 0");
+        }
+
+        /// <summary>
+        /// Faces a point, then holds W until the player is within reach of it or passes it
+        /// (horizontally), as a person would walk there, and lets the body coast to a stop.
+        /// </summary>
+        public static void WalkTo(Vector3 point, float within = 0.3f)
+        {
+            Transform player = Scenes.Level.Player.transform;
+            Face(point);
+            Play("hold W");
+            float left = float.MaxValue;
+            for (int frame = 0; frame < 600; frame++)
             {
+                Vector3 to = point - player.position;
+                float distance = new Vector2(to.x, to.z).magnitude;
+                if (distance <= within || distance > left + 0.01f)
+                    break;
+                left = distance;
                 Engine.Step();
-                to = point - player.position;
             }
             Play("release W");
+
+            Rigidbody body = Scenes.Level.Body;
+            for (int frame = 0; frame < 120 && new Vector2(body.linearVelocity.x, body.linearVelocity.z).magnitude > 0.05f; frame++)
+                Engine.Step();
         }
     }
 }
