@@ -121,11 +121,6 @@ namespace UnityEngine
         {
             Coroutine.Stop(this, routine);
         }
-
-        public void StopAllCoroutines()
-        {
-            Coroutine.StopAll(this);
-        }
     }
 
     public class ScriptableObject : Object

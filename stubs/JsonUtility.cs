@@ -27,20 +27,6 @@ namespace UnityEngine
             return result;
         }
 
-        // Sets the fields named in the json on an existing object; the others keep their values.
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            using (JsonDocument document = JsonDocument.Parse(json))
-            {
-                foreach (FieldInfo field in SerializedFields.Fields(objectToOverwrite.GetType()))
-                {
-                    if (document.RootElement.TryGetProperty(field.Name, out JsonElement element))
-                        field.SetValue(objectToOverwrite, element.Deserialize(field.FieldType, compact));
-                }
-            }
-            (objectToOverwrite as ISerializationCallbackReceiver)?.OnAfterDeserialize();
-        }
-
         private static JsonSerializerOptions CreateOptions(bool indented)
         {
             return new JsonSerializerOptions

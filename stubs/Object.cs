@@ -27,8 +27,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetInstanceID() => instanceId;
-
         public EntityId GetEntityId() => new EntityId(instanceId);
 
         // A destroyed object equals null and is false as a bool.

@@ -129,8 +129,6 @@ namespace UnityEngine
         {
             keywords.Add(keyword);
         }
-
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     // Per-renderer colour overrides.

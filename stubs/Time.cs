@@ -9,7 +9,6 @@ namespace UnityEngine
         // Kept in double so long runs do not drift; Unity's API hands out floats.
         private static double frameTime;
         private static double fixedTimeValue;
-        private static double unscaledTimeValue;
         private static float frameDeltaTime;
         private static float unscaledDeltaTimeValue;
         private static bool inFixedStep;
@@ -25,8 +24,6 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime => unscaledDeltaTimeValue;
 
-        public static float unscaledTime => (float)unscaledTimeValue;
-
         public static float timeScale { get; set; } = 1f;
 
         public static int frameCount { get; private set; }
@@ -37,7 +34,6 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTimeValue = unscaledSeconds;
-            unscaledTimeValue += unscaledSeconds;
             frameDeltaTime = unscaledSeconds * timeScale;
             frameTime += frameDeltaTime;
         }
@@ -61,7 +57,6 @@ namespace UnityEngine
         {
             frameTime = 0;
             fixedTimeValue = 0;
-            unscaledTimeValue = 0;
             frameDeltaTime = 0f;
             unscaledDeltaTimeValue = 0f;
             inFixedStep = false;

@@ -58,10 +58,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
-
         public void SetParent(Transform parent) => SetParent(parent, true);
 
         // Moves this transform under parent (null for the scene root), as the last child.
