@@ -48,7 +48,8 @@ namespace Sytatia.Tests
 
         /// <summary>
         /// Faces a point, then holds W until the player is within reach of it or passes it
-        /// (horizontally), as a person would walk there, and lets the body coast to a stop.
+        /// (horizontally), as a person would walk there, and lets the body coast to a stop (or the
+        /// scene change, through a teleporter).
         /// </summary>
         public static void WalkTo(Vector3 point, float within = 0.3f)
         {
@@ -56,7 +57,7 @@ namespace Sytatia.Tests
             Face(point);
             Play("hold W");
             float left = float.MaxValue;
-            for (int frame = 0; frame < 600; frame++)
+            for (int frame = 0; frame < 600 && player != null; frame++)
             {
                 Vector3 to = point - player.position;
                 float distance = new Vector2(to.x, to.z).magnitude;
@@ -68,7 +69,7 @@ namespace Sytatia.Tests
             Play("release W");
 
             Rigidbody body = Scenes.Level.Body;
-            for (int frame = 0; frame < 120 && new Vector2(body.linearVelocity.x, body.linearVelocity.z).magnitude > 0.05f; frame++)
+            for (int frame = 0; frame < 120 && body != null && new Vector2(body.linearVelocity.x, body.linearVelocity.z).magnitude > 0.05f; frame++)
                 Engine.Step();
         }
     }

@@ -13,7 +13,7 @@ namespace Sytatia.Tests
         {
             Level level = Game.Start();
 
-            Game.Play("mouse 2100 0", "hold W", "seconds 0.3");
+            Game.Play("mouse 1500 0", "hold W", "seconds 0.3");
             Assert.IsType<PlayerWalkState>(SubState(level));
             Assert.Equal(6f, Speed(level), 1);
 
@@ -31,7 +31,7 @@ namespace Sytatia.Tests
         public void SprintHandsBackToWalkWhileAimWinsPriority()
         {
             Level level = Game.Start();
-            Game.Play("mouse 2100 0", "hold W", "hold LeftShift", "frames 5");
+            Game.Play("mouse 1500 0", "hold W", "hold LeftShift", "frames 5");
             Assert.IsType<PlayerSprintState>(SubState(level));
 
             Game.Play("hold mouse1", "frames 5");
@@ -69,8 +69,18 @@ namespace Sytatia.Tests
         public void WalkingOffTheLedgeFallsThenLands()
         {
             Level level = Game.Start();
+            FaceTheLedge();
 
-            List<string> roots = WalkEastOffTheLedge(level);
+            var roots = new List<string>();
+            Game.Play("hold W");
+            for (int frame = 0; frame < 400 && roots.Count < 3; frame++)
+            {
+                Game.Play("frames 1");
+                string name = level.Movement.CurrentState.GetType().Name;
+                if (roots.Count == 0 || roots[roots.Count - 1] != name)
+                    roots.Add(name);
+            }
+            Game.Play("release W", "seconds 0.5");
 
             Assert.Equal(new[] { "PlayerGroundedState", "PlayerFallState", "PlayerGroundedState" }, roots);
             Assert.Equal(-1.9f, level.Player.transform.position.y, 1);
@@ -81,7 +91,8 @@ namespace Sytatia.Tests
         public void CrouchHeldInTheAirStartsOnLanding()
         {
             Level level = Game.Start();
-            Game.Play("mouse 1200 0", "hold W");
+            FaceTheLedge();
+            Game.Play("hold W");
             UntilAirborne(level);
 
             Game.Play("hold LeftCtrl", "frames 5");
@@ -99,7 +110,7 @@ namespace Sytatia.Tests
         {
             Level level = Game.Start();
             TakeTheBlades(level);
-            Game.Play("mouse 2100 0");
+            Game.Play("mouse 1500 0");
 
             Game.Play("press Space");
             Assert.IsType<PlayerDashState>(SubState(level));
@@ -125,7 +136,7 @@ namespace Sytatia.Tests
         {
             Level level = Game.Start();
             TakeTheBlades(level);
-            Game.Play("mouse 2100 0");
+            Game.Play("mouse 1500 0");
 
             Game.Play($"hold {key}", $"hold {other}", "press Space");
 
@@ -149,9 +160,8 @@ namespace Sytatia.Tests
         {
             Level level = Game.Start();
             TakeTheBlades(level);
-            Game.WalkTo(new Vector3(-1f, 0f, -1.5f));
-            Game.WalkTo(new Vector3(-9.5f, 0f, -1.5f), 0.1f);
-            Game.Play("seconds 0.5");
+            Game.WalkTo(new Vector3(-9.5f, 0f, 2f), 0.1f);
+            Game.Face(new Vector3(-20f, 0f, 2f));
             Assert.InRange(level.Player.transform.position.x, -10.6f, -9.6f);
 
             Game.Play("press Space", "frames 5");
@@ -166,8 +176,7 @@ namespace Sytatia.Tests
         {
             Level level = Game.Start();
             TakeTheBlades(level);
-            Game.WalkTo(new Vector3(3f, 0f, -4f));
-            Game.Face(new Vector3(20f, 0f, -4f));
+            FaceTheLedge();
             Game.Play("hold W");
             UntilAirborne(level);
 
@@ -205,20 +214,11 @@ namespace Sytatia.Tests
             Assert.True(level.Blades.IsDualBladeEquipped);
         }
 
-        // Faces east-south-east and walks off the ledge (x = 12), recording the root states.
-        static List<string> WalkEastOffTheLedge(Level level)
+        // Walks past the pickups' row to (2.5, -4.5) and faces east, toward the ledge (x = 12).
+        static void FaceTheLedge()
         {
-            var roots = new List<string>();
-            Game.Play("mouse 1200 0", "hold W");
-            for (int frame = 0; frame < 400 && roots.Count < 3; frame++)
-            {
-                Game.Play("frames 1");
-                string name = level.Movement.CurrentState.GetType().Name;
-                if (roots.Count == 0 || roots[roots.Count - 1] != name)
-                    roots.Add(name);
-            }
-            Game.Play("release W", "seconds 0.5");
-            return roots;
+            Game.WalkTo(new Vector3(2.5f, 0f, -4.5f));
+            Game.Face(new Vector3(20f, 0f, -4.5f));
         }
 
         static void UntilAirborne(Level level)

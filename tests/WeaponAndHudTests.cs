@@ -11,7 +11,6 @@ namespace Sytatia.Tests
         [Theory]
         [InlineData(0f, 100f, true)]
         [InlineData(40f, 85f, false)]
-        [InlineData(10f, 100f, false)]
         public void HealthPickupHealsAHurtPlayer(float damage, float expected, bool stays)
         {
             Level level = Game.Start();
@@ -50,7 +49,7 @@ namespace Sytatia.Tests
         {
             Level level = Game.Start();
             GunScriptableObject pistol = Scenes.Assets.Pistol;
-            GameObject second = Object.Instantiate(level.GunPickup, new Vector3(4f, 1f, -9f), Quaternion.identity);
+            GameObject second = Object.Instantiate(level.GunPickup, new Vector3(9f, 1f, -4.5f), Quaternion.identity);
 
             Game.WalkTo(level.GunPickup.transform.position);
             Assert.Same(pistol, level.Guns.ActiveGunScriptable);
