@@ -93,7 +93,7 @@ namespace Sytatia
                 AudioSource.PlayClipAtPoint(clip, center, config.Volume);
         }
 
-        private static AudioClip GetRandomClip(AudioClip[] clips)
+        internal static AudioClip GetRandomClip(AudioClip[] clips)
         {
             if (clips == null || clips.Length == 0) return null;
 

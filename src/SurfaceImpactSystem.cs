@@ -74,7 +74,7 @@ namespace Sytatia
                 return;
             }
 
-            AudioClip clip = GetRandomClip(entry.Clips);
+            AudioClip clip = ExplosionResolver.GetRandomClip(entry.Clips);
             if (clip != null)
             {
                 AudioSource.PlayClipAtPoint(clip, impact.Point, entry.Volume);
@@ -93,26 +93,6 @@ namespace Sytatia
                 if (entry != null && entry.DamageType == presentationType)
                 {
                     return entry;
-                }
-            }
-
-            return null;
-        }
-
-        private static AudioClip GetRandomClip(AudioClip[] clips)
-        {
-            if (clips == null || clips.Length == 0)
-            {
-                return null;
-            }
-
-            int start = UnityEngine.Random.Range(0, clips.Length);
-            for (int i = 0; i < clips.Length; i++)
-            {
-                AudioClip candidate = clips[(start + i) % clips.Length];
-                if (candidate != null)
-                {
-                    return candidate;
                 }
             }
 
