@@ -223,7 +223,8 @@ namespace Sytatia
         #region Dash
         /// <summary>
         /// Casts the player's body (its capsule, slimmed by the skin) along the dash, ignoring the
-        /// player's own colliders and triggers, and returns the nearest hit.
+        /// player's own colliders and triggers, and returns the nearest hit. What the body already
+        /// touches where the sweep starts (the floor under a body that stands up) is no block.
         /// </summary>
         public bool TryGetDashBlock(Vector3 velocity, float distance, out RaycastHit hit)
         {
@@ -262,7 +263,7 @@ namespace Sytatia
             for (int i = 0; i < count; i++)
             {
                 RaycastHit hit = dashHits[i];
-                if (hit.collider == null || IsOwnCollider(hit.collider) || hit.distance >= nearest)
+                if (hit.collider == null || IsOwnCollider(hit.collider) || hit.distance <= 0f || hit.distance >= nearest)
                     continue;
 
                 found = true;

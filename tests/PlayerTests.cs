@@ -125,6 +125,14 @@ namespace Sytatia.Tests
             Assert.Equal(2, level.Blades.CurrentDashCharges);
             Game.Play("seconds 0.4");
             Assert.Equal(3, level.Blades.CurrentDashCharges);
+
+            // From a crouch it goes as far, and the player is crouched again after it.
+            Game.Play("mouse 1800 0", "hold LeftCtrl", "seconds 0.3");
+            Vector3 start = level.Player.transform.position;
+            Game.Play("press Space", "seconds 0.5");
+            Assert.IsType<PlayerCrouchState>(SubState(level));
+            Assert.Equal(2, level.Blades.CurrentDashCharges);
+            Assert.InRange(Vector3.Distance(start, level.Player.transform.position), 4f, 5f);
         }
 
         // Issue 6: the dash key wins over what is pressed with it.
