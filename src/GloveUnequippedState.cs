@@ -43,6 +43,13 @@ namespace Sytatia
             {
                 Ctx.EnterCharge = true;
                 SwitchState(Factory.Equipped());
+                return;
+            }
+
+            // A single tap sets no flag, so Equipped only raises the glove (Equipping).
+            if (InputManager.Instance.gloveTap)
+            {
+                SwitchState(Factory.Equipped());
             }
         }
 

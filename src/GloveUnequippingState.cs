@@ -43,6 +43,12 @@ namespace Sytatia
                     SwitchState(Factory.Equipped());
                     return;
                 }
+
+                if (InputManager.Instance.gloveTap)
+                {
+                    SwitchState(Factory.Equipped());
+                    return;
+                }
             }
 
             if (Ctx.GloveLowered)

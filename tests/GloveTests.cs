@@ -72,6 +72,15 @@ namespace Sytatia.Tests
             Assert.Equal(0f, arms.GetLayerWeight(layer));
             Assert.True(arms.GetCurrentAnimatorStateInfo(layer).IsName("empty_Glove"));
             Assert.True(level.Blades.LeftBladeModel.activeSelf);
+
+            // A tap only raises it; a tap that lands while it lowers raises it again.
+            Game.Play("press F");
+            Until(() => Substate(level) == nameof(GloveEquippingState));
+            Until(() => Substate(level) == nameof(GloveIdleState));
+            Game.Play("seconds 0.65", "press F", "seconds 0.25");
+            Assert.Equal(nameof(GloveUnequippingState), State(level));
+            Game.Play("frames 3");
+            Assert.Equal(nameof(GloveEquippingState), Substate(level));
         }
 
         [Fact]
