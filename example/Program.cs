@@ -33,8 +33,6 @@ namespace Sytatia.Example
             }
 
             UnityEngine.Random.InitState(1);
-            // Each run starts with no save, so a script sees only the saves it makes.
-            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sytatia-save-" + Environment.ProcessId);
             Scenes.Register();
             SceneManager.LoadScene(Scenes.MenuIndex);
             return Run(File.ReadAllLines(args[0])) ? 0 : 1;

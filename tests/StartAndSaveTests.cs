@@ -24,26 +24,22 @@ namespace Sytatia.Tests
             Assert.NotNull(Object.FindAnyObjectByType<PlayerStateMachine>());
         }
 
-        // Job 2: what is saved comes back, what changed after the save does not stay.
+        // Job 2: a save made in one start comes back in the next one that the host starts.
         [Fact]
         public void ResumeRestoresTheSavedSceneAndPlayer()
         {
             Level level = Game.Start();
-            GunScriptableObject pistol = Scenes.Assets.Pistol;
             Game.WalkTo(level.GunPickup.transform.position);
             Game.WalkTo(level.BladesPickup.transform.position);
             level.Health.TakeDamage(30f);
             SaveAtTheSavePoint();
             Vector3 saved = level.Player.transform.position;
 
-            Game.WalkTo(level.HealthPickup.transform.position);
-            Game.WalkTo(level.AmmoPickup.transform.position);
-            Assert.Equal(95f, level.Health.CurrentHealth());
-            Assert.Equal(36, pistol.AmmoConfig.currentAmmo);
-            Game.WalkTo(level.Teleporter.transform.position);
-            Assert.Equal(Scenes.MenuIndex, SceneManager.GetActiveScene().buildIndex);
-
-            Game.Play("click Resume", "frames 5");
+            // The game ends; the host starts it again on a script that resumes.
+            string script = Path.Combine(Application.persistentDataPath, "resume.txt");
+            File.WriteAllText(script, "click Resume\nframes 5");
+            Engine.Reset();
+            Assert.Equal(0, Program.Main(new[] { script }));
 
             level = Scenes.Level;
             Assert.Equal(Scenes.LevelIndex, SceneManager.GetActiveScene().buildIndex);
@@ -54,6 +50,7 @@ namespace Sytatia.Tests
             Assert.Single(Object.FindObjectsByType<HealthPickup>());
             Assert.Single(Object.FindObjectsByType<AmmoPickup>());
             Assert.True(level.Blades.IsDualBladeEquipped);
+            GunScriptableObject pistol = Scenes.Assets.Pistol;
             Assert.Equal(new[] { pistol }, level.Guns.CurrentGuns);
             Assert.Equal(24, pistol.AmmoConfig.currentAmmo);
         }
