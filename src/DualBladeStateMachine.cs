@@ -512,6 +512,7 @@ namespace Sytatia
             airborneDashesUsed = 0;
             dashRechargeCompletionTimes.Clear();
             ActiveDualBladeScriptable = null;
+            crosshair?.SetDualBladeCrosshair(null);
             RefreshBladeModels();
             NotifyDashResourceChanged();
         }

@@ -50,6 +50,7 @@ namespace Sytatia.Tests
             Assert.Single(Object.FindObjectsByType<HealthPickup>());
             Assert.Single(Object.FindObjectsByType<AmmoPickup>());
             Assert.True(level.Blades.IsDualBladeEquipped);
+            Assert.Equal("crosshair_blades", level.Crosshair.sprite.name);
             GunScriptableObject pistol = Scenes.Assets.Pistol;
             Assert.Equal(new[] { pistol }, level.Guns.CurrentGuns);
             Assert.Equal(24, pistol.AmmoConfig.currentAmmo);

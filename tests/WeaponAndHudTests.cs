@@ -66,7 +66,7 @@ namespace Sytatia.Tests
             Assert.Single(level.Guns.CurrentGuns);
         }
 
-        // Issue 8: taking the blades puts the gun away, and taking a gun puts the blades away.
+        // Taking the blades puts the gun away, and taking a gun puts the blades away with their crosshair.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -82,6 +82,7 @@ namespace Sytatia.Tests
             Assert.Equal(gunFirst, level.Blades.IsDualBladeEquipped);
             Assert.Equal(gunFirst ? null : Scenes.Assets.Pistol, level.Guns.ActiveGunScriptable);
             Assert.Equal(gunFirst ? "" : "12 / 24", level.AmmoText.text);
+            Assert.Equal(gunFirst ? "crosshair_blades" : "crosshair_dot", level.Crosshair.sprite.name);
             Assert.Single(level.Guns.CurrentGuns);
         }
 
