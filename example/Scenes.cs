@@ -71,6 +71,7 @@ namespace Sytatia.Example
          *   teleporter       (7, 1.5, -6.5) 3.5 m south of the pistol, back to the menu (build index 0)
          *   low ceiling      x 6..10, z -1.5..1.5, underside 1.3 m: 6 m east, crouch to pass under it
          *   ledge            the floor ends at x = 12 and drops 3 m to a lower floor (x 12..30)
+         *   ramp             x -7..-12.8, z -11.5..-8.5: rises 15 degrees westward to 1.5 m, floor beyond it
          */
         public static void BuildLevel()
         {
@@ -88,6 +89,8 @@ namespace Sytatia.Example
             Box("Box Pedestal", null, new Vector3(-4f, 0.6f, 0f), new Vector3(1f, 1.2f, 1f), GroundLayer);
             Box("Spear Pedestal", null, new Vector3(-4f, 0.6f, -2.5f), new Vector3(1f, 1.2f, 1.6f), GroundLayer);
             Box("Rock Pedestal", null, new Vector3(-4f, 0.6f, -5f), new Vector3(1f, 1.2f, 1f), GroundLayer);
+            Box("Ramp", null, new Vector3(-9.9f, 0.68f, -10f), new Vector3(6f, 0.1f, 3f), GroundLayer)
+                .transform.rotation = Quaternion.Euler(0f, 0f, -15f);
 
             // Managers.
             GameObject managers = Make("Managers");

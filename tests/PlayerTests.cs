@@ -64,26 +64,28 @@ namespace Sytatia.Tests
             Assert.Equal(1.1f, level.Player.transform.position.y, 1);
         }
 
-        // Job 8: walking off the ledge east of the spawn falls, and lands on the lower floor.
+        // Walking off the ledge east of the spawn falls and lands on the lower floor; the ramp
+        // south-west of it is a slope (a crouch rides lower on it), and its top edge is left rising.
         [Fact]
         public void WalkingOffTheLedgeFallsThenLands()
         {
             Level level = Game.Start();
             FaceTheLedge();
 
-            var roots = new List<string>();
             Game.Play("hold W");
-            for (int frame = 0; frame < 400 && roots.Count < 3; frame++)
-            {
-                Game.Play("frames 1");
-                string name = level.Movement.CurrentState.GetType().Name;
-                if (roots.Count == 0 || roots[roots.Count - 1] != name)
-                    roots.Add(name);
-            }
+            Assert.Equal(new[] { "PlayerGroundedState", "PlayerFallState", "PlayerGroundedState" }, Roots(level, 3));
             Game.Play("release W", "seconds 0.5");
-
-            Assert.Equal(new[] { "PlayerGroundedState", "PlayerFallState", "PlayerGroundedState" }, roots);
             Assert.Equal(-1.9f, level.Player.transform.position.y, 1);
+
+            level = Game.Start();
+            Game.WalkTo(new Vector3(-6f, 0f, -10.3f));
+            Game.Face(new Vector3(-20f, 0f, -10.3f));
+            Game.Play("hold W", "seconds 0.5", "hold LeftCtrl", "frames 2");
+            Assert.IsType<PlayerSlopeState>(level.Movement.CurrentState);
+            Assert.Equal(level.Movement.CrouchSlopeHeight, level.Movement.RideHeight);
+
+            Game.Play("release LeftCtrl");
+            Assert.Equal(new[] { "PlayerSlopeState", "PlayerJumpState", "PlayerFallState", "PlayerGroundedState" }, Roots(level, 4));
         }
 
         // Issue 6: crouch only on the ground; held in the air, it starts on landing.
@@ -234,6 +236,20 @@ namespace Sytatia.Tests
             for (int frame = 0; frame < 400 && level.Movement.CurrentState is PlayerGroundedState; frame++)
                 Game.Play("frames 1");
             Assert.IsType<PlayerFallState>(level.Movement.CurrentState);
+        }
+
+        // The player's root states, frame by frame, until that many have followed one another.
+        static List<string> Roots(Level level, int count)
+        {
+            var roots = new List<string>();
+            for (int frame = 0; frame < 400 && roots.Count < count; frame++)
+            {
+                Game.Play("frames 1");
+                string name = level.Movement.CurrentState.GetType().Name;
+                if (roots.Count == 0 || roots[roots.Count - 1] != name)
+                    roots.Add(name);
+            }
+            return roots;
         }
 
         static PlayerBaseState SubState(Level level) => level.Movement.CurrentState.CurrentSubstate();
