@@ -93,7 +93,7 @@ namespace UnityEngine
     {
         public RuntimeAnimatorController runtimeAnimatorController;
 
-        // The humanoid bone map the host sets.
+        // The humanoid bone map.
         private List<HumanBodyBones> boneKeys = new List<HumanBodyBones>();
         private List<Transform> boneTransforms = new List<Transform>();
 
@@ -105,19 +105,6 @@ namespace UnityEngine
         public bool isHuman => boneKeys.Count > 0;
 
         public int layerCount => Layers.Count;
-
-        // Host API: makes the Animator humanoid.
-        public void SetBoneTransform(HumanBodyBones bone, Transform transform)
-        {
-            int index = boneKeys.IndexOf(bone);
-            if (index >= 0)
-            {
-                boneTransforms[index] = transform;
-                return;
-            }
-            boneKeys.Add(bone);
-            boneTransforms.Add(transform);
-        }
 
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)
         {
@@ -173,11 +160,6 @@ namespace UnityEngine
             Playing state = target.Find(stateNameHash);
             target.current = new Playing(state, normalizedTime * state.length);
             target.next = null;
-        }
-
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-        {
-            CrossFadeInFixedTime(StringToHash(stateName), fixedTransitionDuration, layer, fixedTimeOffset);
         }
 
         // The state becomes the next one for fixedTransitionDuration seconds (starting fixedTimeOffset

@@ -5,18 +5,10 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        // Seconds; the host sets it.
-        public float length { get; set; }
     }
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
-
-        public float volume { get; set; } = 1f;
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null)
@@ -25,8 +17,6 @@ namespace UnityEngine
             }
             Console.WriteLine($"[audio] {clip.name} (one shot on {gameObject.name})");
         }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {

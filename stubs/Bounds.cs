@@ -22,29 +22,7 @@ namespace UnityEngine
             set => boxCenter = value;
         }
 
-        public Vector3 size
-        {
-            get => boxExtents * 2f;
-            set => boxExtents = value * 0.5f;
-        }
-
-        public Vector3 extents
-        {
-            get => boxExtents;
-            set => boxExtents = value;
-        }
-
         public Vector3 min => boxCenter - boxExtents;
-        public Vector3 max => boxCenter + boxExtents;
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 low = min;
-            Vector3 high = max;
-            return point.x >= low.x && point.x <= high.x
-                && point.y >= low.y && point.y <= high.y
-                && point.z >= low.z && point.z <= high.z;
-        }
 
         public override string ToString()
         {

@@ -43,18 +43,6 @@ namespace UnityEngine
         [SerializeField] private Vector3 m_Center = Vector3.zero;
         [SerializeField] private Vector3 m_Size = Vector3.one;
 
-        public Vector3 center
-        {
-            get => m_Center;
-            set => m_Center = value;
-        }
-
-        public Vector3 size
-        {
-            get => m_Size;
-            set => m_Size = value;
-        }
-
         internal override PhysicsShape GetWorldShape()
         {
             Vector3 scale = AbsScale(transform);
@@ -115,13 +103,6 @@ namespace UnityEngine
         {
             get => m_Height;
             set => m_Height = value;
-        }
-
-        // Axis of the capsule: 0 = X, 1 = Y, 2 = Z (local).
-        public int direction
-        {
-            get => m_Direction;
-            set => m_Direction = value;
         }
 
         internal override PhysicsShape GetWorldShape()

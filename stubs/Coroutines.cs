@@ -65,15 +65,6 @@ namespace UnityEngine
             running.Remove(this);
         }
 
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in running.ToArray())
-            {
-                if (coroutine.owner == owner && coroutine.routine == routine)
-                    coroutine.Stop();
-            }
-        }
-
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine coroutine in running.ToArray())

@@ -12,22 +12,12 @@ namespace UnityEngine
         // Kept by DontDestroyOnLoad: scene loads do not destroy it.
         internal bool persistent;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
             transform = new Transform { gameObject = this };
             components.Add(transform);
             Engine.AddGameObject(this);
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-                AddComponent(type);
         }
 
         public Transform transform { get; }

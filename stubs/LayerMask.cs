@@ -26,7 +26,7 @@ namespace UnityEngine
             return layerMask;
         }
 
-        // Host API: names a layer (0..31) for NameToLayer, LayerToName and GetMask.
+        // Host API: names a layer (0..31) for NameToLayer.
         public static void SetLayerName(int layer, string layerName)
         {
             layerNames[layer] = layerName ?? string.Empty;
@@ -42,25 +42,6 @@ namespace UnityEngine
                 }
             }
             return -1;
-        }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < layerNames.Length ? layerNames[layer] : string.Empty;
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int result = 0;
-            foreach (string layerName in layerNames)
-            {
-                int layer = NameToLayer(layerName);
-                if (layer != -1)
-                {
-                    result |= 1 << layer;
-                }
-            }
-            return result;
         }
 
         private static string[] CreateBuiltInNames()

@@ -68,18 +68,6 @@ namespace UnityEngine
             SceneManager.RunPendingLoads();
         }
 
-        public static void RunFrames(int n)
-        {
-            for (int i = 0; i < n; i++)
-                Step();
-        }
-
-        // As many frames as it takes for this much unscaled time to pass.
-        public static void RunSeconds(float unscaledSeconds)
-        {
-            RunFrames((int)Math.Ceiling(unscaledSeconds / FrameTime - 1e-4));
-        }
-
         // Destroys every object at once without callbacks and starts over: no scene loaded, time at 0.
         // Registered scene builders and layer names stay.
         public static void Reset()

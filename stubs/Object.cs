@@ -76,16 +76,6 @@ namespace UnityEngine
             gameObject.SetPersistent(true);
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, null, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, false, Vector3.zero, Quaternion.identity);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)Cloner.Instantiate(original, null, true, position, rotation);
@@ -150,10 +140,6 @@ namespace UnityEngine
         public override bool Equals(object other) => other is EntityId id && Equals(id);
 
         public override int GetHashCode() => value;
-
-        public static bool operator ==(EntityId a, EntityId b) => a.value == b.value;
-
-        public static bool operator !=(EntityId a, EntityId b) => a.value != b.value;
 
         public override string ToString() => value.ToString();
     }

@@ -35,42 +35,6 @@ namespace UnityEngine
             }
         }
 
-        // Euler angles in degrees, each in [0, 360), read back in Unity's Z, X, Y order.
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                // Entries of the rotation matrix R = Ry * Rx * Rz that the angles come from.
-                float m02 = 2f * (x * z + w * y);
-                float m22 = 1f - 2f * (x * x + y * y);
-                float m12 = 2f * (y * z - w * x);
-                float m10 = 2f * (x * y + w * z);
-                float m11 = 1f - 2f * (x * x + z * z);
-                float m00 = 1f - 2f * (y * y + z * z);
-                float m20 = 2f * (x * z - w * y);
-
-                float cosPitch = (float)Math.Sqrt(m02 * m02 + m22 * m22);
-                float pitch = (float)Math.Atan2(-m12, cosPitch);
-                float yaw;
-                float roll;
-                if (cosPitch > 1e-4f)
-                {
-                    yaw = (float)Math.Atan2(m02, m22);
-                    roll = (float)Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    // Looking straight up or down: roll folds into yaw.
-                    yaw = (float)Math.Atan2(-m20, m00);
-                    roll = 0f;
-                }
-                return new Vector3(
-                    Mathf.Repeat(pitch * Mathf.Rad2Deg, 360f),
-                    Mathf.Repeat(yaw * Mathf.Rad2Deg, 360f),
-                    Mathf.Repeat(roll * Mathf.Rad2Deg, 360f));
-            }
-        }
-
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
@@ -190,10 +154,6 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(q, point);
             return point + rotation.w * t + Vector3.Cross(q, t);
         }
-
-        // Unity's equality: the rotations are the same within a tiny tolerance.
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 1f - 1e-6f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
         public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
         public override bool Equals(object other) => other is Quaternion q && Equals(q);

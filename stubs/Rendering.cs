@@ -6,9 +6,7 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode
     {
         Off,
-        On,
-        TwoSided,
-        ShadowsOnly
+        On
     }
 }
 
@@ -16,18 +14,13 @@ namespace UnityEngine
 {
     public enum LightType
     {
-        Spot,
-        Directional,
         Point
     }
 
     [System.Flags]
     public enum MaterialGlobalIlluminationFlags
     {
-        None = 0,
         RealtimeEmissive = 1,
-        BakedEmissive = 2,
-        AnyEmissive = RealtimeEmissive | BakedEmissive,
         EmissiveIsBlack = 4
     }
 
@@ -72,25 +65,9 @@ namespace UnityEngine
             this.shader = shader;
         }
 
-        // A copy of another material, as Renderer.material makes.
-        public Material(Material source)
-        {
-            name = source.name;
-            shader = source.shader;
-            colors = new Dictionary<int, Color>(source.colors);
-            keywords = new HashSet<string>(source.keywords);
-            globalIlluminationFlags = source.globalIlluminationFlags;
-        }
-
         public Shader shader { get; set; }
 
         public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; } = MaterialGlobalIlluminationFlags.EmissiveIsBlack;
-
-        public Color color
-        {
-            get => GetColor("_Color");
-            set => SetColor("_Color", value);
-        }
 
         // True for the colour properties of the lit shaders and for any property set on this material.
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
@@ -102,8 +79,6 @@ namespace UnityEngine
                 || nameID == Shader.PropertyToID("_BaseColor")
                 || nameID == Shader.PropertyToID("_EmissionColor");
         }
-
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
 
         public Color GetColor(int nameID)
         {
@@ -143,8 +118,6 @@ namespace UnityEngine
             colors.Clear();
         }
 
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-
         public void SetColor(int nameID, Color value)
         {
             colors[nameID] = value;
@@ -162,31 +135,8 @@ namespace UnityEngine
     {
         // A copy of the last block set; replaced, never changed in place, so clones may share it.
         private Dictionary<int, Color> propertyBlockColors = new Dictionary<int, Color>();
-        private Material instancedMaterial;
-
-        public bool enabled { get; set; } = true;
 
         public Material sharedMaterial { get; set; }
-
-        // The renderer's own copy of its material, made on first use as Unity does.
-        public Material material
-        {
-            get
-            {
-                if (sharedMaterial != null && !ReferenceEquals(sharedMaterial, instancedMaterial))
-                {
-                    instancedMaterial = new Material(sharedMaterial);
-                    instancedMaterial.name = sharedMaterial.name + " (Instance)";
-                    sharedMaterial = instancedMaterial;
-                }
-                return sharedMaterial;
-            }
-            set
-            {
-                sharedMaterial = value;
-                instancedMaterial = value;
-            }
-        }
 
         public bool receiveShadows { get; set; } = true;
 
@@ -223,7 +173,6 @@ namespace UnityEngine
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public float minVertexDistance { get; set; } = 0.1f;
-        public bool emitting { get; set; } = true;
     }
 
     public class Light : Behaviour

@@ -38,12 +38,6 @@ namespace UnityEngine
             set => m_LinearDamping = MathF.Max(0f, value);
         }
 
-        public float angularDamping
-        {
-            get => m_AngularDamping;
-            set => m_AngularDamping = MathF.Max(0f, value);
-        }
-
         public float mass
         {
             get => m_Mass;

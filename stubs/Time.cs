@@ -92,8 +92,6 @@ namespace UnityEngine
 
         public static void LogError(object message) => Write("Error", message);
 
-        public static void LogError(object message, Object context) => Write("Error", message);
-
         internal static void LogException(Exception exception) => Write("Exception", exception);
 
         private static void Write(string level, object message)

@@ -58,8 +58,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetParent(Transform parent) => SetParent(parent, true);
-
         // Moves this transform under parent (null for the scene root), as the last child.
         // worldPositionStays keeps the world pose; otherwise the local pose is kept.
         public void SetParent(Transform parent, bool worldPositionStays)
