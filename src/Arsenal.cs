@@ -21,24 +21,12 @@ namespace Sytatia
         public int lastID = -1;
 
         [HideInInspector] public DualBladeStateMachine dualBladeStateMachine;
-        private GloveStateMachine gloveStateMachine;
 
         public bool GameplaySuppressed { get; private set; }
 
         private void Awake()
         {
             dualBladeStateMachine = GetComponent<DualBladeStateMachine>();
-            gloveStateMachine = GetComponent<GloveStateMachine>();
-        }
-
-        public void SetGameplaySuppressed(bool suppressed)
-        {
-            GameplaySuppressed = suppressed;
-
-            if (gloveStateMachine == null)
-                gloveStateMachine = GetComponent<GloveStateMachine>();
-            if (gloveStateMachine != null)
-                gloveStateMachine.SetGameplaySuppressed(suppressed);
         }
     }
 }

@@ -9,7 +9,6 @@ namespace Sytatia
         public abstract void UpdateState();
         public abstract void ExitState();
         public abstract void CheckSwitchStates();
-        protected CamStateMachine Ctx { get { return ctx; } }
         protected CamStateFactory Factory { get { return factory; } }
 
         public CamBaseState(CamStateMachine currentContext, CamStateFactory camStateFactory)

@@ -42,13 +42,6 @@ namespace Sytatia
                 if (gun == null)
                     continue;
 
-                if (gunCatalogLookup.ContainsKey(gun.ID))
-                {
-                    Debug.LogWarning(
-                        $"Gun save catalog contains duplicate ID {gun.ID} ('{gun.name}').",
-                        this);
-                }
-
                 gunCatalogLookup[gun.ID] = gun;
             }
         }
@@ -100,14 +93,6 @@ namespace Sytatia
                     currentClip = gun.AmmoConfig != null ? gun.AmmoConfig.currentClip : 0,
                     currentAmmo = gun.AmmoConfig != null ? gun.AmmoConfig.currentAmmo : 0
                 });
-
-                if (!gunCatalogLookup.ContainsKey(gun.ID))
-                {
-                    Debug.LogWarning(
-                        $"Owned gun '{gun.name}' (ID {gun.ID}) is not in the save/load catalog " +
-                        "and cannot be restored after restarting the game.",
-                        this);
-                }
             }
 
             data.activeGunID = ActiveGunScriptable != null
@@ -128,7 +113,7 @@ namespace Sytatia
             {
                 foreach (int id in data.ownedGunIDs)
                 {
-                    if (TryGetCatalogGun(id, out var gun) && !CurrentGuns.Contains(gun))
+                    if (gunCatalogLookup.TryGetValue(id, out var gun) && !CurrentGuns.Contains(gun))
                         CurrentGuns.Add(gun);
                 }
             }
@@ -137,7 +122,7 @@ namespace Sytatia
             {
                 foreach (GunAmmoSaveData ammo in data.ammo)
                 {
-                    if (!TryGetCatalogGun(ammo.gunID, out var gun))
+                    if (!gunCatalogLookup.TryGetValue(ammo.gunID, out var gun))
                         continue;
 
                     if (gun.AmmoConfig == null)
@@ -148,7 +133,7 @@ namespace Sytatia
             }
 
             Despawn(ActiveGunScriptable);
-            if (data.activeGunID >= 0 && TryGetCatalogGun(data.activeGunID, out var activeGun))
+            if (data.activeGunID >= 0 && gunCatalogLookup.TryGetValue(data.activeGunID, out var activeGun))
                 ActiveGunScriptable = activeGun;
 
             // The weapon out at save time comes back: the active gun, otherwise the blades if
@@ -169,17 +154,6 @@ namespace Sytatia
             {
                 am.currentMode = Arsenal.WeaponMode.DualBlade;
             }
-        }
-
-        bool TryGetCatalogGun(int id, out GunScriptableObject gun)
-        {
-            if (gunCatalogLookup.TryGetValue(id, out gun))
-                return true;
-
-            Debug.LogWarning(
-                $"Saved gun ID {id} is not present in the GunStateMachine save/load catalog.",
-                this);
-            return false;
         }
         #endregion
     }

@@ -56,15 +56,12 @@ namespace Sytatia
         /// </summary>
         protected bool SprintWanted()
         {
-            return InputManager.Instance != null
-                && InputManager.Instance.moveIsPressed
-                && InputPrioritySorter.Instance != null
+            return InputManager.Instance.moveIsPressed
                 && InputPrioritySorter.Instance.SprintIsPriority()
                 && Ctx.CanSprint
-                && (Ctx.gunMachine == null
-                    || (!Ctx.gunMachine.isShooting
-                        && !Ctx.gunMachine.isReloading
-                        && !Ctx.gunMachine.isIncrementalReloading));
+                && !Ctx.gunMachine.isShooting
+                && !Ctx.gunMachine.isReloading
+                && !Ctx.gunMachine.isIncrementalReloading;
         }
 
         /// <summary>

@@ -125,9 +125,6 @@ namespace Sytatia
 
         void Update()
         {
-            if (GameplayActionsLocked)
-                return;
-
             currentState.UpdateStates();
         }
 
@@ -184,7 +181,7 @@ namespace Sytatia
             if (DisableMovement)
                 return;
 
-            Vector2 input = InputManager.Instance != null && !GameplayActionsLocked
+            Vector2 input = InputManager.Instance != null
                 ? InputManager.Instance.MoveInput
                 : Vector2.zero;
             bool grounded = currentState == states.Grounded() || currentState == states.Slope();

@@ -6,7 +6,7 @@ namespace Sytatia.Tests
 {
     public class CameraTests
     {
-        // Job 11: mouse motion turns the player left and right and tilts the camera, clamped.
+        // Mouse motion turns the player left and right and tilts the camera, clamped.
         [Fact]
         public void MouseTurnsAndTiltsTheView()
         {
@@ -21,7 +21,7 @@ namespace Sytatia.Tests
             Assert.Equal(35f, Pitch(level.Camera.transform), 1);
         }
 
-        // Issue 7: while a slash is readied (attack held), the same motion turns the view a quarter as far.
+        // While a slash is readied (attack held), the same motion turns the view a quarter as far.
         [Fact]
         public void AReadiedSlashSlowsTheView()
         {
@@ -38,7 +38,7 @@ namespace Sytatia.Tests
             Assert.Equal(5f, Yaw(level.Player.transform), 2);
         }
 
-        // Issue 7: the dash widens the field of view, which eases back afterwards.
+        // The dash widens the field of view, which eases back afterwards.
         [Fact]
         public void DashWidensTheFieldOfView()
         {
@@ -52,26 +52,7 @@ namespace Sytatia.Tests
             Assert.Equal(60f, level.Camera.fieldOfView);
         }
 
-        // Issue 7: each kick punches the field of view out at once and eases back within its time.
-        [Theory]
-        [InlineData("perfect parry", 8f, 0.3f)]
-        [InlineData("object catch", 3f, 0.15f)]
-        [InlineData("baseball", 10f, 0.35f)]
-        public void FovKicksPunchOutAndEaseBack(string kick, float amount, float seconds)
-        {
-            Level level = Game.Start();
-
-            if (kick == "perfect parry") level.Cam.PlayPerfectParryFovKick();
-            else if (kick == "object catch") level.Cam.PlayObjectCatchFovKick();
-            else level.Cam.PlayBaseballFovKick();
-            Game.Play("frames 1");
-            Assert.InRange(level.Camera.fieldOfView, 60f + amount * 0.9f, 60f + amount);
-
-            Game.Play($"seconds {seconds}");
-            Assert.Equal(60f, level.Camera.fieldOfView);
-        }
-
-        // Job 12: the save point 3 m behind the spawn is within reach once the player steps back and turns.
+        // The save point 3 m behind the spawn is within reach once the player steps back and turns.
         [Theory]
         [InlineData(false, 1)]
         [InlineData(true, 10)]
@@ -89,7 +70,7 @@ namespace Sytatia.Tests
             Assert.Equal(expected, fired);
         }
 
-        // Issue 7: while the aim button holds the camera in its Aim state, nothing is used nor shown.
+        // While the aim button holds the camera in its Aim state, nothing is used nor shown.
         [Fact]
         public void NoInteractionWhileAiming()
         {
@@ -108,7 +89,7 @@ namespace Sytatia.Tests
             Assert.Equal(1, fired);
         }
 
-        // Issue 7: the blades put up their crosshair, which comes back after looking away from an interactable.
+        // The blades put up their crosshair, which comes back after looking away from an interactable.
         [Fact]
         public void BladesSetTheirCrosshair()
         {

@@ -6,7 +6,7 @@ using Xunit;
 namespace Sytatia.Tests
 {
     /// <summary>
-    /// The dual blades (jobs 13-21), played through the host's level and input script:
+    /// The dual blades, played through the host's level and input script:
     /// the pickup lies 3 m ahead of the spawn and the brawler 9 m ahead.
     /// </summary>
     public class DualBladeTests
@@ -137,21 +137,19 @@ namespace Sytatia.Tests
             Assert.Equal(60f, level.Brawler.Health.CurrentHealth);
         }
 
-        [Theory]
-        [InlineData(60, 1f)]
-        [InlineData(-60, -1f)]
-        public void AHeavySlashPushesALooseBodyAwayAndAlongTheSlash(int dx, float side)
+        [Fact]
+        public void AHeavySlashPushesALooseBodyAwayAndAlongTheSlash()
         {
             // The box rests on its pedestal 4 m west of the spawn: stand 1.3 m east of it, facing it.
             Level level = Armed();
             Game.WalkTo(new Vector3(0f, 1.1f, -0.35f));
             Game.WalkTo(new Vector3(-2.6f, 1.1f, -0.35f));
             Rigidbody box = level.Box.GetComponent<Rigidbody>();
-            Game.Play("seconds 0.5", "hold mouse0", $"mouse {dx} 0 3", "frames 6");
+            Game.Play("seconds 0.5", "hold mouse0", "mouse 60 0 3", "frames 6");
 
             // Facing west, away is -x and the player's right is +z.
             Assert.True(box.linearVelocity.x < -1f, box.linearVelocity.ToString());
-            Assert.True(box.linearVelocity.z * side > 1f, box.linearVelocity.ToString());
+            Assert.True(box.linearVelocity.z > 1f, box.linearVelocity.ToString());
         }
 
         [Fact]

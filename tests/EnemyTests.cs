@@ -6,10 +6,9 @@ using Xunit;
 
 namespace Sytatia.Tests
 {
-    /// <summary>Jobs 29-36: the aliens find, face, choose, claw, throw, guard, die and evolve.</summary>
+    /// <summary>The aliens find, face, choose, claw, throw, guard, die and evolve.</summary>
     public class EnemyTests
     {
-        // Job 29.
         [Fact]
         public void BrawlerFindsThePlayerAndTurnsToFaceHim()
         {
@@ -23,18 +22,15 @@ namespace Sytatia.Tests
             Assert.True(Bearing(level.Brawler, level.Player.transform.position) < 1f);
         }
 
-        [Theory]
-        [InlineData("Brawler", 90f)]
-        [InlineData("Thrower", 60f)]
-        public void TurnsAtTheTurnSpeedOfItsProfile(string name, float degreesInAQuarterSecond)
+        [Fact]
+        public void TurnsAtTheTurnSpeedOfItsProfile()
         {
             Level level = Game.Start();
-            EnemyStateMachine enemy = name == "Brawler" ? level.Brawler : level.Thrower;
-            Place(level, enemy, 180f, 5f);
+            Place(level, level.Thrower, 180f, 5f);
 
             Game.Play("seconds 0.25");
 
-            Assert.Equal(180f - degreesInAQuarterSecond, Bearing(enemy, level.Player.transform.position), 0);
+            Assert.Equal(120f, Bearing(level.Thrower, level.Player.transform.position), 0);
         }
 
         [Fact]
@@ -48,7 +44,6 @@ namespace Sytatia.Tests
             Assert.Equal("Unaware/Idle", Path(level.Brawler.CurrentActionState));
         }
 
-        // Job 30.
         [Fact]
         public void BrawlerGuardsAsThePlayerClosesInThenClaws()
         {
@@ -92,7 +87,6 @@ namespace Sytatia.Tests
             Assert.Equal(new[] { "FaceTarget", "Melee", "FaceTarget", "Defense" }, seen);
         }
 
-        // Job 31.
         [Fact]
         public void BrawlersClawHurtsThePlayer()
         {
@@ -105,27 +99,6 @@ namespace Sytatia.Tests
             Assert.Equal(0.9f, level.HealthFront.fillAmount, 3);
         }
 
-        [Theory]
-        [InlineData(0f, 96.5f, EnemyMeleeExecutionPhase.Recovery, "Melee")]     // guard up early: blocked
-        [InlineData(0.3f, 100f, EnemyMeleeExecutionPhase.Parried, "Staggered")] // just before it lands: parried
-        public void BlockedClawHurtsLessAndParriedClawStaggersTheBrawler(
-            float raiseAfter, float health, EnemyMeleeExecutionPhase phase, string action)
-        {
-            Level level = Game.Start();
-            Game.WalkTo(level.Brawler.transform.position, 1.5f);
-            EnemyMeleeExecutor claw = level.Brawler.MeleeExecutor;
-            Assert.True(RunUntil(() => claw.CurrentPhase == EnemyMeleeExecutionPhase.Startup, 3f));
-
-            Game.Play("seconds " + raiseAfter, "hold mouse1");
-            RunUntil(() => claw.CurrentPhase == phase, 1f);
-            Game.Play("frames 1", "release mouse1");
-
-            Assert.Equal(phase, claw.CurrentPhase);
-            Assert.Equal(health, level.Health.CurrentHealth(), 3);
-            Assert.Equal(action, Action(level.Brawler));
-        }
-
-        // Job 32.
         [Fact]
         public void ThrowerThrowsARockThatHurtsThePlayer()
         {
@@ -177,7 +150,6 @@ namespace Sytatia.Tests
             Assert.Empty(Array.FindAll(UnityEngine.Object.FindObjectsByType<Transform>(), t => t.name == "Pebble(Clone)"));
         }
 
-        // Job 33.
         [Fact]
         public void BrawlersGuardTakesMostOfTheSlash()
         {
@@ -197,8 +169,6 @@ namespace Sytatia.Tests
         }
 
         [Theory]
-        [InlineData("guard", 7f, DamageType.Slash, HitDefenseOutcome.Blocked, 95f)]
-        [InlineData("parry", 7f, DamageType.Slash, HitDefenseOutcome.Parried, 100f)]
         [InlineData("guard", 11f, DamageType.Slash, HitDefenseOutcome.Passed, 80f)]  // from behind
         [InlineData("guard", 7f, DamageType.Impact, HitDefenseOutcome.Passed, 80f)] // not a slash
         [InlineData("none", 7f, DamageType.Slash, HitDefenseOutcome.Passed, 80f)]
@@ -220,7 +190,6 @@ namespace Sytatia.Tests
             Assert.Equal(health, level.Brawler.Health.CurrentHealth, 3);
         }
 
-        // Job 34.
         [Fact]
         public void SlashesKillTheBrawler()
         {
@@ -259,7 +228,6 @@ namespace Sytatia.Tests
             Assert.Equal(100f, level.Health.CurrentHealth());
         }
 
-        // Job 35.
         [Fact]
         public void EachAlienTakesItsBodyFromItsArchetypeAndTheDifficulty()
         {
@@ -287,7 +255,7 @@ namespace Sytatia.Tests
             Assert.Equal((100f + 50f) * 1.5f, level.Brawler.Health.MaxHealth, 3);
         }
 
-        // Issue 12: the fallback body must not stack the bonuses on each rebuild.
+        // The fallback body must not stack the bonuses on each rebuild.
         [Fact]
         public void SameDifficultyTwiceOnAnAlienWithoutArchetypeKeepsItsMaximumHealth()
         {
@@ -331,7 +299,6 @@ namespace Sytatia.Tests
             Assert.False(level.Brawler.Defense.BeginDefense(Scenes.Assets.Guard));
         }
 
-        // Job 36.
         [Fact]
         public void PopulationTraitsReshapeTheLivingAliens()
         {

@@ -6,7 +6,7 @@ using Xunit;
 namespace Sytatia.Tests
 {
     /// <summary>
-    /// The glove on the F key (jobs 22-28), played through the host's level and input script:
+    /// The glove on the F key, played through the host's level and input script:
     /// the box rests on a pedestal 4 m west of the spawn, the brawler stands 9 m north.
     /// </summary>
     public class GloveTests

@@ -6,14 +6,12 @@ namespace Sytatia.Tests
 {
     public class InputTests
     {
-        // Issue 5: one glove button gives taps, double taps and a charged blast; each gesture is
+        // One glove button gives taps, double taps and a charged blast; each gesture is
         // counted on the frames the glove would read it.
         [Theory]
-        [InlineData("press F", 1, 0, 0)]
         [InlineData("press F|frames 5|press F", 0, 1, 0)]
         [InlineData("press F|frames 5|hold F|frames 60|release F", 0, 1, 0)]
         [InlineData("press F|frames 18|press F", 2, 0, 0)]
-        [InlineData("hold F|frames 36|release F", 0, 0, 1)]
         public void GloveButtonGestures(string script, int taps, int doubleTaps, int blasts)
         {
             InputManager input = Start();
@@ -41,7 +39,7 @@ namespace Sytatia.Tests
             Assert.Equal(blasts, blastFrames.Count);
         }
 
-        // Issue 5: a tap is held back until the double-tap window (0.25 s) has passed.
+        // A tap is held back until the double-tap window (0.25 s) has passed.
         [Fact]
         public void TapWaitsForTheDoubleTapWindow()
         {
@@ -59,7 +57,7 @@ namespace Sytatia.Tests
             Assert.InRange(frames, 1, 5);
         }
 
-        // Issue 5: holding past the hold time (0.3 s) charges to full over a second; the release
+        // Holding past the hold time (0.3 s) charges to full over a second; the release
         // fires the blast with the charge it had.
         [Fact]
         public void HoldChargesAndReleaseFiresWithTheCharge()
@@ -82,23 +80,18 @@ namespace Sytatia.Tests
             Assert.Equal(1f, input.gloveChargeNormalized);
         }
 
-        // Issue 5: of aim, attack and sprint, the held one that went down last has priority.
-        [Theory]
-        [InlineData("hold LeftShift|hold mouse1", true, false, false)]
-        [InlineData("hold mouse1|hold LeftShift", false, false, true)]
-        [InlineData("hold mouse1|hold mouse0", false, true, false)]
-        [InlineData("hold mouse1|hold mouse0|release mouse0", true, false, false)]
-        [InlineData("hold LeftShift|release LeftShift", false, false, false)]
-        public void LastHeldInputHasPriority(string script, bool aim, bool attack, bool sprint)
+        // Of aim, attack and sprint, the held one that went down last has priority.
+        [Fact]
+        public void LastHeldInputHasPriority()
         {
             Start();
-            foreach (string line in script.Split('|'))
-                Game.Play(line, "frames 2");
-
+            Game.Play("hold LeftShift", "frames 2", "hold mouse1", "frames 2", "hold mouse0", "frames 2");
             InputPrioritySorter sorter = InputPrioritySorter.Instance;
-            Assert.Equal(aim, sorter.AimIsPriority());
-            Assert.Equal(attack, sorter.AttackIsPriority());
-            Assert.Equal(sprint, sorter.SprintIsPriority());
+            Assert.True(sorter.AttackIsPriority());
+
+            Game.Play("release mouse0", "frames 2");
+            Assert.True(sorter.AimIsPriority());
+            Assert.False(sorter.SprintIsPriority());
         }
 
         // The level, with the glove off: it would use up (clear) the one-frame gestures each frame

@@ -7,7 +7,6 @@ namespace Sytatia.Tests
 {
     public class PlayerTests
     {
-        // Job 6.
         [Fact]
         public void MoveKeysWalkSprintAndStop()
         {
@@ -26,7 +25,7 @@ namespace Sytatia.Tests
             Assert.True(Speed(level) < 0.1f);
         }
 
-        // Issue 6: of the held inputs, sprint runs only while it went down last.
+        // Of the held inputs, sprint runs only while it went down last.
         [Fact]
         public void SprintHandsBackToWalkWhileAimWinsPriority()
         {
@@ -41,7 +40,7 @@ namespace Sytatia.Tests
             Assert.IsType<PlayerSprintState>(SubState(level));
         }
 
-        // Job 7: crouched under the low ceiling east of the spawn, the player stays down until out.
+        // Crouched under the low ceiling east of the spawn, the player stays down until out.
         [Fact]
         public void CrouchLowersThePlayerAndStaysUnderCover()
         {
@@ -88,7 +87,7 @@ namespace Sytatia.Tests
             Assert.Equal(new[] { "PlayerSlopeState", "PlayerJumpState", "PlayerFallState", "PlayerGroundedState" }, Roots(level, 4));
         }
 
-        // Issue 6: crouch only on the ground; held in the air, it starts on landing.
+        // Crouch only on the ground; held in the air, it starts on landing.
         [Fact]
         public void CrouchHeldInTheAirStartsOnLanding()
         {
@@ -106,7 +105,6 @@ namespace Sytatia.Tests
             Assert.IsType<PlayerCrouchState>(SubState(level));
         }
 
-        // Job 9.
         [Fact]
         public void DashSpendsAChargeAndChargesComeBackOneByOne()
         {
@@ -137,7 +135,7 @@ namespace Sytatia.Tests
             Assert.InRange(Vector3.Distance(start, level.Player.transform.position), 4f, 5f);
         }
 
-        // Issue 6: the dash key wins over what is pressed with it.
+        // The dash key wins over what is pressed with it.
         [Theory]
         [InlineData("W", "LeftShift")]
         [InlineData("LeftCtrl", "W")]
@@ -164,7 +162,7 @@ namespace Sytatia.Tests
             Assert.True(Speed(level) < 0.1f);
         }
 
-        // Issue 6: a dash toward the wall stops short of it and ends there.
+        // A dash toward the wall stops short of it and ends there.
         [Fact]
         public void DashStopsShortOfTheWall()
         {
@@ -180,7 +178,7 @@ namespace Sytatia.Tests
             Assert.InRange(level.Player.transform.position.x, -11.65f, -11.5f);
         }
 
-        // Issue 6: a dash in the air is counted against the airborne allowance until landing.
+        // A dash in the air is counted against the airborne allowance until landing.
         [Fact]
         public void AnAirborneDashIsCountedUntilLanding()
         {
@@ -199,7 +197,7 @@ namespace Sytatia.Tests
             Assert.Equal(0, level.Blades.AirborneDashesUsed);
         }
 
-        // Job 10: damage and healing are clamped and shown on the HUD's health bar.
+        // Damage and healing are clamped and shown on the HUD's health bar.
         [Theory]
         [InlineData(30f, 0f, 70f)]
         [InlineData(30f, 50f, 100f)]

@@ -8,7 +8,6 @@ namespace Sytatia.Tests
 {
     public class StartAndSaveTests
     {
-        // Job 1.
         [Fact]
         public void NewGameLoadsTheLevelWithTimeRunningAndSoundOn()
         {
@@ -24,7 +23,7 @@ namespace Sytatia.Tests
             Assert.NotNull(Object.FindAnyObjectByType<PlayerStateMachine>());
         }
 
-        // Job 2: a save made in one start comes back in the next one that the host starts.
+        // A save made in one start comes back in the next one that the host starts.
         [Fact]
         public void ResumeRestoresTheSavedSceneAndPlayer()
         {
@@ -78,7 +77,6 @@ namespace Sytatia.Tests
             Assert.Equal(0f, Time.timeScale);
         }
 
-        // Job 3.
         [Fact]
         public void QuitEndsTheRun()
         {
@@ -90,7 +88,6 @@ namespace Sytatia.Tests
             Assert.Equal(0f, Time.time);
         }
 
-        // Job 4.
         [Fact]
         public void TheSavePointSavesSceneBodyAndHealth()
         {
@@ -107,7 +104,6 @@ namespace Sytatia.Tests
             Assert.Contains(data.objects.consumableList, item => item.guid == "pickup-health");
         }
 
-        // Job 5.
         [Fact]
         public void TheTeleporterLoadsItsScene()
         {

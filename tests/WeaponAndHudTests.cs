@@ -7,7 +7,7 @@ namespace Sytatia.Tests
 {
     public class WeaponAndHudTests
     {
-        // Job 43: the health pickup (3 m south-east) heals a hurt player and is used up; at full health it stays.
+        // The health pickup (3 m south-east) heals a hurt player and is used up; at full health it stays.
         [Theory]
         [InlineData(0f, 100f, true)]
         [InlineData(40f, 85f, false)]
@@ -22,7 +22,7 @@ namespace Sytatia.Tests
             Assert.Equal(stays, level.HealthPickup != null);
         }
 
-        // Issue 8: pistol ammo tops up an owned pistol's reserve to its cap (48) and stays when it cannot.
+        // Pistol ammo tops up an owned pistol's reserve to its cap (48) and stays when it cannot.
         [Theory]
         [InlineData(false, 24, 24, true)]
         [InlineData(true, 24, 36, false)]
@@ -42,7 +42,7 @@ namespace Sytatia.Tests
             Assert.Equal(stays, level.AmmoPickup != null);
         }
 
-        // Jobs 43 and 45: the pistol pickup makes the pistol owned and active, shown on the HUD;
+        // The pistol pickup makes the pistol owned and active, shown on the HUD;
         // a second pistol pickup only tops up its reserve (+6), and is used up even when full.
         [Fact]
         public void GunPickupArmsThePlayerAndASecondOneTopsUp()
@@ -86,7 +86,7 @@ namespace Sytatia.Tests
             Assert.Single(level.Guns.CurrentGuns);
         }
 
-        // Job 44: the ObjectManager saves the level's saveable objects and, on load, replaces the
+        // The ObjectManager saves the level's saveable objects and, on load, replaces the
         // world's with the saved ones (health of breakables included).
         [Fact]
         public void ObjectManagerSavesAndRespawnsTheWorldObjects()
@@ -115,7 +115,7 @@ namespace Sytatia.Tests
             Assert.Equal(6f, restored.CurrentHealth);
         }
 
-        // Job 46: the HUD shows health with a trailing chip, the ammo text, and the dash and block
+        // The HUD shows health with a trailing chip, the ammo text, and the dash and block
         // cells (hidden without blades), each cell drawn with its glow.
         [Fact]
         public void HudShowsTheResources()

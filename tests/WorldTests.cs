@@ -6,10 +6,9 @@ using Xunit;
 
 namespace Sytatia.Tests
 {
-    /// <summary>Jobs 37-42: breakables, crates, explosives, thrown bodies, sharp bodies, surface impacts.</summary>
+    /// <summary>Breakables, crates, explosives, thrown bodies, sharp bodies, surface impacts.</summary>
     public class WorldTests
     {
-        // Job 37.
         [Fact]
         public void VaseBreaksUnderTheBlades()
         {
@@ -57,7 +56,6 @@ namespace Sytatia.Tests
             Assert.Equal(broken ? 0f : 10f, vase.CurrentHealth);
         }
 
-        // Job 38.
         [Fact]
         public void CrateBreaksIntoLootTheObjectManagerTracks()
         {
@@ -79,7 +77,6 @@ namespace Sytatia.Tests
             Assert.DoesNotContain(data.destructableList, item => item.guid == "crate");
         }
 
-        // Job 39.
         [Fact]
         public void BarrelExplodesAndLightsTheNextOnesFuse()
         {
@@ -126,7 +123,7 @@ namespace Sytatia.Tests
             Assert.Equal(afterFuse, barrel.State);
         }
 
-        // Issue 4: the explosion's OverlapSphere finds what is in range and not what is out of it;
+        // The explosion's OverlapSphere finds what is in range and not what is out of it;
         // what is in range but behind a wall is spared.
         [Fact]
         public void ExplosionReachesWhatIsInRangeAndInSight()
@@ -150,7 +147,7 @@ namespace Sytatia.Tests
             Assert.Equal(Vector3.zero, level.Box.GetComponent<Rigidbody>().linearVelocity);
         }
 
-        // Job 40, and issue 4: the box's OnCollisionEnter reaches its RigidbodyImpactReporter with its closing speed.
+        // The box's OnCollisionEnter reaches its RigidbodyImpactReporter with its closing speed.
         [Fact]
         public void ThrownBoxHurtsTheBrawlerAndItself()
         {
@@ -205,7 +202,6 @@ namespace Sytatia.Tests
             Assert.False(level.Spear.GetComponent<SharpObjectEmbedding>().IsEmbedded);
         }
 
-        // Job 41.
         [Fact]
         public void SpearSticksInTheWallUntilTheGlovePullsItFree()
         {
@@ -260,7 +256,7 @@ namespace Sytatia.Tests
             Assert.True(level.Spear.transform.position.y < 0.3f);
         }
 
-        // Job 42, and issue 11: each hit shows its surface effect and sound, the minor one for a slow impact.
+        // Each hit shows its surface effect and sound, the minor one for a slow impact.
         [Fact]
         public void HitsShowTheirSurfaceEffectAndSound()
         {
