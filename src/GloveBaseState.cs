@@ -109,6 +109,25 @@ namespace Sytatia
 
         }
 
+        // A gesture raises the lowered glove: Equipped reads the flag and goes straight to the action,
+        // and a single tap sets none, so it only raises the glove (Equipping). True when it switched.
+        protected bool TryRaiseOnGesture()
+        {
+            InputManager input = InputManager.Instance;
+            if (input == null)
+                return false;
+
+            if (input.gloveDoubleTap && Ctx.CanAttractObject)
+                Ctx.EnterAttract = true;
+            else if (input.gloveCharging)
+                Ctx.EnterCharge = true;
+            else if (!input.gloveTap)
+                return false;
+
+            SwitchState(Factory.Equipped());
+            return true;
+        }
+
         public void FixedUpdateStates()
         {
             FixedUpdateState();

@@ -26,31 +26,7 @@ namespace Sytatia
 
         public override void CheckSwitchStates()
         {
-            if (InputManager.Instance == null)
-            {
-                return;
-            }
-
-            // A gesture raises the glove; Equipped reads the flag and goes straight to the action.
-            if (InputManager.Instance.gloveDoubleTap && Ctx.CanAttractObject)
-            {
-                Ctx.EnterAttract = true;
-                SwitchState(Factory.Equipped());
-                return;
-            }
-
-            if (InputManager.Instance.gloveCharging)
-            {
-                Ctx.EnterCharge = true;
-                SwitchState(Factory.Equipped());
-                return;
-            }
-
-            // A single tap sets no flag, so Equipped only raises the glove (Equipping).
-            if (InputManager.Instance.gloveTap)
-            {
-                SwitchState(Factory.Equipped());
-            }
+            TryRaiseOnGesture();
         }
 
         public override void InitializeSubState()

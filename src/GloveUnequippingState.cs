@@ -28,27 +28,9 @@ namespace Sytatia
         public override void CheckSwitchStates()
         {
             // A new gesture while lowering raises the glove again, as from Unequipped.
-            if (InputManager.Instance != null)
+            if (TryRaiseOnGesture())
             {
-                if (InputManager.Instance.gloveDoubleTap && Ctx.CanAttractObject)
-                {
-                    Ctx.EnterAttract = true;
-                    SwitchState(Factory.Equipped());
-                    return;
-                }
-
-                if (InputManager.Instance.gloveCharging)
-                {
-                    Ctx.EnterCharge = true;
-                    SwitchState(Factory.Equipped());
-                    return;
-                }
-
-                if (InputManager.Instance.gloveTap)
-                {
-                    SwitchState(Factory.Equipped());
-                    return;
-                }
+                return;
             }
 
             if (Ctx.GloveLowered)
