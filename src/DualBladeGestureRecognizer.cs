@@ -54,13 +54,25 @@ namespace Sytatia
 
             CurrentLookVelocity = velocityWindow.Velocity;
 
-            if (CurrentLookSpeed <= Mathf.Epsilon ||
-                CurrentLookSpeed < config.MinimumInitialSlashSpeed)
+            if (!IsInitialSlashQualified)
+            {
+                if (CurrentLookSpeed <= Mathf.Epsilon ||
+                    CurrentLookSpeed < config.MinimumInitialSlashSpeed)
+                    return false;
+
+                IsInitialSlashQualified = true;
+                InitialSlashDirection = CurrentLookVelocity.normalized;
+                InitialQualificationSpeed = CurrentLookSpeed;
+                return false;
+            }
+
+            float alignment = Vector2.Dot(CurrentLookVelocity.normalized, -InitialSlashDirection);
+            if (CurrentLookSpeed < config.MinimumHeavyReversalSpeed ||
+                alignment < config.MinimumReversalAlignment)
                 return false;
 
-            IsInitialSlashQualified = true;
-            InitialSlashDirection = CurrentLookVelocity.normalized;
-            InitialQualificationSpeed = CurrentLookSpeed;
+            LastHeavyReversalSpeed = CurrentLookSpeed;
+            LastReversalAlignment = alignment;
 
             intent = new DualBladeAttackIntent(
                 DualBladeAttackStrength.Heavy,

@@ -124,17 +124,31 @@ namespace Sytatia.Tests
         [InlineData(40, -40, DualBladeSlashDirection.DownRight, "down_right_slash_DualBlade")]
         [InlineData(-40, -40, DualBladeSlashDirection.DownLeft, "down_left_slash_DualBlade")]
         [InlineData(0, -60, DualBladeSlashDirection.Down, "down_slash_DualBlade")]
-        public void AHeldAttackWithAFlickSlashesHeavyInTheFlicksDirection(
+        public void AHeldAttackWithAFlickAndAReversalSlashesHeavyInTheReversalsDirection(
             int dx, int dy, DualBladeSlashDirection direction, string animatorState)
         {
             Level level = AtTheBrawler();
-            Game.Play("hold mouse0", $"mouse {dx} {dy} 3");
+            Game.Play("hold mouse0", $"mouse {-dx} {-dy} 3");
+            Assert.Equal(nameof(DualBladeHeavyChargeState), State(level));
+
+            Game.Play($"mouse {dx} {dy} 3");
             Assert.Equal(nameof(DualBladeHeavySlashState), State(level));
             Assert.Equal(direction, level.Blades.CurrentSlashDirection);
             Assert.True(Playing(level, animatorState));
 
             Game.Play("release mouse0", "seconds 0.5");
             Assert.Equal(60f, level.Brawler.Health.CurrentHealth);
+        }
+
+        [Fact]
+        public void AFlickReleasedWithoutAReversalSlashesLight()
+        {
+            Level level = AtTheBrawler();
+            Game.Play("hold mouse0", "mouse 60 0 3", "mouse 0 0 3", "release mouse0", "frames 2");
+            Assert.Equal(nameof(DualBladeLightSlashState), State(level));
+
+            Game.Play("seconds 0.5");
+            Assert.Equal(80f, level.Brawler.Health.CurrentHealth);
         }
 
         [Fact]
@@ -145,7 +159,7 @@ namespace Sytatia.Tests
             Game.WalkTo(new Vector3(0f, 1.1f, -0.35f));
             Game.WalkTo(new Vector3(-2.6f, 1.1f, -0.35f));
             Rigidbody box = level.Box.GetComponent<Rigidbody>();
-            Game.Play("seconds 0.5", "hold mouse0", "mouse 60 0 3", "frames 6");
+            Game.Play("seconds 0.5", "hold mouse0", "mouse -60 0 3", "mouse 60 0 3", "frames 6");
 
             // Facing west, away is -x and the player's right is +z.
             Assert.True(box.linearVelocity.x < -1f, box.linearVelocity.ToString());
@@ -173,7 +187,7 @@ namespace Sytatia.Tests
         public void HoldingTheAttackAfterAHeavySlashChargesUntilItIsReleased()
         {
             Level level = AtTheBrawler();
-            Game.Play("hold mouse0", "mouse 30 0 3", "seconds 0.5");
+            Game.Play("hold mouse0", "mouse -30 0 3", "mouse 30 0 3", "seconds 0.5");
             Assert.Equal(nameof(DualBladeHeavyChargeState), State(level));
             Assert.True(Playing(level, "ready_DualBlade"));
 
