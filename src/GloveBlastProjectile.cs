@@ -134,7 +134,9 @@ namespace Sytatia
             isTerminating = true;
             rb.linearVelocity = Vector3.zero;
 
-            Vector3 contactCenter = hit.point + hit.normal * (radius + collisionSkin);
+            // A sweep that starts inside a collider reports no point: the impact is where the projectile is.
+            Vector3 hitPoint = hit.distance > 0f ? hit.point : currentWorldCenter;
+            Vector3 contactCenter = hitPoint + hit.normal * (radius + collisionSkin);
             transform.position += contactCenter - currentWorldCenter;
 
             ApplyFieldEnter(Tier.Inner, hit.collider);
@@ -142,7 +144,7 @@ namespace Sytatia
             DamageInfo impactInfo = new DamageInfo(
                 0f,
                 DamageType.Impact | DamageType.Energy,
-                hit.point,
+                hitPoint,
                 hit.normal,
                 travelDirection,
                 gameObject,

@@ -82,7 +82,7 @@ namespace UnityEngine
         }
 
         // Colliders the sphere already overlaps at the start are reported at distance 0,
-        // with the origin as point and the normal against the sweep.
+        // with a zero point and the normal against the sweep.
         public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results,
             float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -136,7 +136,7 @@ namespace UnityEngine
                 }
                 if (radius > 0f && startDistance <= radius)
                 {
-                    hits.Add(new RaycastHit { collider = collider, point = origin, normal = -dir, distance = 0f });
+                    hits.Add(new RaycastHit { collider = collider, point = Vector3.zero, normal = -dir, distance = 0f });
                     continue;
                 }
                 if (!shape.Cast(origin, dir, radius, out float distance) || distance > maxDistance)

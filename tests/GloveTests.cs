@@ -187,6 +187,19 @@ namespace Sytatia.Tests
         }
 
         [Fact]
+        public void ABlastFiredPointBlankIntoAWallBurstsAtTheWall()
+        {
+            Game.Start();
+            Game.WalkTo(new Vector3(0f, 1.1f, 3.75f));
+            Game.WalkTo(new Vector3(-12f, 1.1f, 3.75f));
+            Game.Play("hold F", "seconds 1.5", "release F", "frames 5");
+
+            Transform burst = Array.Find(UnityEngine.Object.FindObjectsByType<Transform>(),
+                t => t.name == "fx_impact_plasma(Clone)");
+            Assert.InRange(burst.position.x, -13f, -11f);
+        }
+
+        [Fact]
         public void TheBlastPushesABodyInItsOuterField()
         {
             // Aimed 30 degrees above the box, the blast passes 2.3 m over it: outside the inner field.
