@@ -8,14 +8,17 @@ namespace Sytatia
     {
         public int sceneIndexToLoad;
 
+        private bool isLoading;
+
         /// <summary>
-        /// Found via the parent chain, so the player's child colliders also trigger. Each
-        /// qualifying enter starts another load.
+        /// Found via the parent chain, so the player's child colliders also trigger. Only the
+        /// first qualifying enter starts the load.
         /// </summary>
         private void OnTriggerEnter(Collider other)
         {
-            if (other.GetComponentInParent<PlayerHealth>())
+            if (!isLoading && other.GetComponentInParent<PlayerHealth>())
             {
+                isLoading = true;
                 SceneManager.LoadSceneAsync(sceneIndexToLoad);
             }
         }

@@ -108,9 +108,16 @@ namespace Sytatia.Tests
         public void TheTeleporterLoadsItsScene()
         {
             Level level = Game.Start();
+            // A second collider on the player that enters with the first, as a body of several parts has: one load.
+            var hitbox = new GameObject("Hitbox").AddComponent<SphereCollider>();
+            hitbox.radius = 0.4f;
+            hitbox.transform.SetParent(level.Player.transform, false);
+            int loads = 0;
+            SceneManager.RegisterScene(Scenes.MenuIndex, "MainMenu", () => { loads++; Scenes.BuildMenu(); });
 
             Game.WalkTo(level.Teleporter.transform.position);
 
+            Assert.Equal(1, loads);
             Assert.Equal(Scenes.MenuIndex, SceneManager.GetActiveScene().buildIndex);
             Assert.NotNull(MainMenu.Instance);
         }
