@@ -109,7 +109,14 @@ namespace Sytatia
 
             bool canDamage = behavior != VelocityImpactBehavior.NoDamage && config != null &&
                              (IsArmed || activation == VelocityImpactActivation.AlwaysActive);
-            if (!canDamage) return;
+            if (!canDamage)
+            {
+                // An impact that cannot hurt still ends the current one, so a pending arm takes effect.
+                GameObject pending = pendingArmInstigator;
+                pendingArmInstigator = null;
+                if (pending != null) Arm(pending);
+                return;
+            }
 
             Collider hitCollider = impact.HitCollider;
             if (hitCollider == null || IsInstigatorCollider(hitCollider)) return;
