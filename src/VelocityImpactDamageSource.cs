@@ -112,9 +112,7 @@ namespace Sytatia
             if (!canDamage)
             {
                 // An impact that cannot hurt still ends the current one, so a pending arm takes effect.
-                GameObject pending = pendingArmInstigator;
-                pendingArmInstigator = null;
-                if (pending != null) Arm(pending);
+                ArmPending();
                 return;
             }
 
@@ -162,14 +160,19 @@ namespace Sytatia
                 if (remainingImpacts <= 0) Disarm();
             }
 
+            ArmPending();
+
+            if (this != null && isActiveAndEnabled) ImpactResolved?.Invoke(impact, defenseResult);
+        }
+
+        private void ArmPending()
+        {
             if (pendingArmInstigator != null)
             {
                 GameObject instigator = pendingArmInstigator;
                 pendingArmInstigator = null;
                 Arm(instigator);
             }
-
-            if (this != null && isActiveAndEnabled) ImpactResolved?.Invoke(impact, defenseResult);
         }
 
         private void ApplyDefensePhysics(
