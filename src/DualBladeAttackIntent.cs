@@ -40,13 +40,13 @@ namespace Sytatia
 
             if (degrees <= 22.5f || degrees >= 337.5f)
                 return DualBladeSlashDirection.Right;
-            if (degrees <= 67.5f + 22.5f)
+            if (degrees <= 90f)
                 return DualBladeSlashDirection.UpRight;
-            if (degrees < 90f + 67.5f)
+            if (degrees < 157.5f)
                 return DualBladeSlashDirection.UpLeft;
             if (degrees <= 202.5f)
                 return DualBladeSlashDirection.Left;
-            if (degrees < 225f + 22.5f)
+            if (degrees < 247.5f)
                 return DualBladeSlashDirection.DownLeft;
             if (degrees <= 292.5f)
                 return DualBladeSlashDirection.Down;

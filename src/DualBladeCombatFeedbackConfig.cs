@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Sytatia
 {
     /// <summary>
-    /// Defines the combat audio and visual cues that originate with this local dualBlade.
+    /// Defines the combat audio and visual cues that originate with this local dual blade.
     /// </summary>
     [CreateAssetMenu(fileName = "DualBlade Combat Feedback Config", menuName = "DualBlade/Combat Feedback Config", order = 5)]
     [UnityEngine.Scripting.APIUpdating.MovedFrom(true, "Sytatia", "Sytatia.Core", "KatanaCombatFeedbackConfig")]

@@ -223,7 +223,7 @@ namespace Sytatia
                         impactPoint)
                     : Vector3.zero;
 
-                var katanaDamage = new DamageInfo(
+                var bladeDamage = new DamageInfo(
                     damageConfig.GetDamage(stateMachine.CurrentAttackStrength),
                     DamageType.Slash,
                     impactPoint,
@@ -234,7 +234,7 @@ namespace Sytatia
                     impulse
                 );
 
-                didResolveHit = HitResolver.ResolveHit(detectedCollider, katanaDamage);
+                didResolveHit = HitResolver.ResolveHit(detectedCollider, bladeDamage);
             }
 
             if (logDetections)

@@ -191,9 +191,9 @@ namespace Sytatia
                         continue;
                     }
 
-                    float retainedFraction = overflow / oldestDuration;
+                    float trimmedFraction = overflow / oldestDuration;
                     Vector2 removedDelta =
-                        deltas[head] * retainedFraction;
+                        deltas[head] * trimmedFraction;
 
                     deltas[head] -= removedDelta;
                     durations[head] -= overflow;

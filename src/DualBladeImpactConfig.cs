@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Sytatia
 {
-    [CreateAssetMenuAttribute(fileName = "DualBlade Impact Config", menuName = "DualBlade/Impact Config", order = 2)]
+    [CreateAssetMenu(fileName = "DualBlade Impact Config", menuName = "DualBlade/Impact Config", order = 2)]
     [UnityEngine.Scripting.APIUpdating.MovedFrom(true, "Sytatia", "Sytatia.Core", "KatanaImpactConfig")]
     public sealed class DualBladeImpactConfig : ScriptableObject
     {
@@ -24,19 +24,19 @@ namespace Sytatia
                 return Vector3.zero;
 
             bool isHeavy = attackStrength == DualBladeAttackStrength.Heavy;
-            float awayMagnitude = attackStrength == DualBladeAttackStrength.Heavy
+            float awayMagnitude = isHeavy
                 ? heavyAwayImpulse
                 : lightAwayImpulse;
             float directionalMagnitude = isHeavy
                 ? heavyDirectionalImpulse
                 : lightDirectionalImpulse;
 
-            Vector3 awayFromHit = Vector3.ProjectOnPlane(hitPoint - attacker.position, Vector3.up);
-            if (awayFromHit.sqrMagnitude <= Mathf.Epsilon)
-                awayFromHit = Vector3.ProjectOnPlane(attacker.forward, Vector3.up);
+            Vector3 awayFromAttacker = Vector3.ProjectOnPlane(hitPoint - attacker.position, Vector3.up);
+            if (awayFromAttacker.sqrMagnitude <= Mathf.Epsilon)
+                awayFromAttacker = Vector3.ProjectOnPlane(attacker.forward, Vector3.up);
 
-            awayFromHit = awayFromHit.sqrMagnitude > Mathf.Epsilon
-                ? awayFromHit.normalized
+            awayFromAttacker = awayFromAttacker.sqrMagnitude > Mathf.Epsilon
+                ? awayFromAttacker.normalized
                 : Vector3.forward;
 
             Vector3 attackerRight = Vector3.ProjectOnPlane(attacker.right, Vector3.up);
@@ -45,7 +45,7 @@ namespace Sytatia
                 : Vector3.right;
 
             Vector3 direction = GetDirectionalVector(slashDirection, attackerRight);
-            return (awayFromHit * awayMagnitude) + (direction * directionalMagnitude);
+            return (awayFromAttacker * awayMagnitude) + (direction * directionalMagnitude);
         }
 
         private static Vector3 GetDirectionalVector(

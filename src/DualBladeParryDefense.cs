@@ -80,13 +80,13 @@ namespace Sytatia
 
                 lastOutcome = HitDefenseOutcome.Parried;
                 stateMachine.camStateMachine?.PlayPerfectParryFovKick();
-                bool elasticReturnStarted = TryLaunchPerfectParryReturn(incomingHit, config);
+                bool parryReturnLaunched = TryLaunchPerfectParryReturn(incomingHit, config);
                 PlayDefenseFeedback(config, incomingHit, lastOutcome);
                 Defended?.Invoke(incomingHit, lastOutcome);
                 return HitDefenseResult.Parry(incomingHit,
                     0f,
                     config.PerfectParryReboundSpeedMultiplier,
-                    elasticReturnStarted);
+                    parryReturnLaunched);
             }
 
             activeGuardRecoveryDelay = config.GuardRecoveryDelay;
@@ -181,7 +181,7 @@ namespace Sytatia
 
             // With a recorded shooter point the body flies back along an arc; otherwise
             // it falls back to a straight return along the main camera's forward axis.
-            bool launchedAlongArc;
+            bool returnLaunched;
             Vector3 returnDirection;
 
             if (TryGetRecordedReturnPoint(impactSource, out Vector3 returnPoint))
@@ -194,7 +194,7 @@ namespace Sytatia
                         config.PerfectParryMinimumArcHeight,
                         config.PerfectParryMaximumArcHeight));
 
-                launchedAlongArc = CurvedRigidbodyFlight.Launch(
+                returnLaunched = CurvedRigidbodyFlight.Launch(
                     body,
                     returnPoint,
                     returnSpeed,
@@ -202,10 +202,10 @@ namespace Sytatia
                     true,
                     true);
 
-                if (!launchedAlongArc)
+                if (!returnLaunched)
                 {
                     returnDirection = returnPoint - body.worldCenterOfMass;
-                    launchedAlongArc = TryApplyStraightVelocity(
+                    returnLaunched = TryApplyStraightVelocity(
                         body,
                         returnDirection,
                         returnSpeed);
@@ -227,13 +227,13 @@ namespace Sytatia
                         ? facingReference.forward
                         : transform.forward);
 
-                launchedAlongArc = TryApplyStraightVelocity(
+                returnLaunched = TryApplyStraightVelocity(
                     body,
                     returnDirection,
                     returnSpeed);
             }
 
-            if (!launchedAlongArc)
+            if (!returnLaunched)
                 return false;
 
             RigidbodySpinUtility.ApplyMassWeightedRandomSpin(
@@ -300,9 +300,7 @@ namespace Sytatia
                 return;
             }
 
-            bool guardStanceActive = IsGuardStanceActive();
-
-            if (guardStanceActive)
+            if (IsGuardStanceActive())
             {
                 guardRecoveryStartTime = -1f;
                 return;

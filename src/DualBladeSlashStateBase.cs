@@ -6,7 +6,7 @@ namespace Sytatia
     [MovedFrom(true, "Sytatia", "Sytatia.Core", "KatanaSlashStateBase")]
     public abstract class DualBladeSlashStateBase : DualBladeBaseState
     {
-        private Vector2 slashDirection;
+        private Vector2 slashInput;
         private DualBladeAttackIntent bufferedNextAttack;
         private bool hasBufferedNextAttack;
 
@@ -22,20 +22,20 @@ namespace Sytatia
 
             if (Ctx.TryConsumeAttackIntent(out DualBladeAttackIntent attackIntent, out bool chained))
             {
-                slashDirection = attackIntent.ReleaseInput;
+                slashInput = attackIntent.ReleaseInput;
             }
             else
             {
-                slashDirection = InputManager.Instance.LookInput;
+                slashInput = InputManager.Instance.LookInput;
                 Debug.LogWarning("[DualBlade] Slash state entered without a recognized attack intent. Using current look input as a fallback.");
             }
 
-            DualBladeSlashDirection direction = DualBladeAttackIntent.ClassifyDirection(slashDirection);
+            DualBladeSlashDirection direction = DualBladeAttackIntent.ClassifyDirection(slashInput);
             Ctx.BeginBladeAttack(attackStrength, direction);
-            Ctx.dualBladeDriver.BeginSwing(slashDirection, $"{attackStrength} Slash");
+            Ctx.dualBladeDriver.BeginSwing(slashInput, $"{attackStrength} Slash");
             Debug.Log($"[DualBlade] {attackStrength} slash started: " +
-                      $"{direction} ({slashDirection.x:F2}, " +
-                      $"{slashDirection.y:F2}).");
+                      $"{direction} ({slashInput.x:F2}, " +
+                      $"{slashInput.y:F2}).");
             Ctx.camStateMachine.SlowCam(true);
             Ctx.PlayDualBladeAnimation(
                 DualBladeAnimationType.Slash,

@@ -545,9 +545,9 @@ namespace Sytatia
         }
 
         /// <summary>
-        /// Cancels this blade's own swing animation when its parry detector is struck by an attack.
-        /// Only an attack actively swung by this dualBlade is affected; baked blocked damage—including
-        /// hits delivered while this blade is idle—still passes through normal damage resolution.
+        /// Cancels this blade's own swing and enters parried recoil when a defender parries it.
+        /// Only a slash actively swung by these dual blades is affected; any other parried hit is
+        /// ignored here.
         /// </summary>
         public void OnAttackParried(DamageInfo parriedHit, Collider defenderCollider)
         {
@@ -769,7 +769,7 @@ namespace Sytatia
                 return false;
             }
 
-            var fallbackState = config != null
+            var configuredState = config != null
                 ? config.GetState(animationType)
                 : null;
 
@@ -797,12 +797,12 @@ namespace Sytatia
                 if (isChained && slashState != null)
                     startTime = slashState.GetChainStartTime();
             }
-            else if (fallbackState != null &&
-                !string.IsNullOrWhiteSpace(fallbackState.AnimatorStateName))
+            else if (configuredState != null &&
+                !string.IsNullOrWhiteSpace(configuredState.AnimatorStateName))
             {
-                stateName = fallbackState.AnimatorStateName;
-                crossFadeDuration = fallbackState.CrossFadeDuration;
-                startTime = fallbackState.StartTime;
+                stateName = configuredState.AnimatorStateName;
+                crossFadeDuration = configuredState.CrossFadeDuration;
+                startTime = configuredState.StartTime;
             }
             else
             {
