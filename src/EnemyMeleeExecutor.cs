@@ -7,7 +7,7 @@ using UnityEngine.Serialization;
 namespace Sytatia
 {
     /// <summary>
-    /// Owns the active melee swing. The AI selects an action only from Ready; this component exclusively masters
+    /// Owns the active melee swing. The AI selects an action only from Ready; this component alone controls
     /// Startup, DamageWindow, Recovery, and Parried, even though animation events may call the control methods.
     /// </summary>
     [DisallowMultipleComponent]

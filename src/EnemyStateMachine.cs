@@ -209,8 +209,8 @@ namespace Sytatia
             if (direction.sqrMagnitude <= Mathf.Epsilon)
                 return;
             float turnSpeed = runtimeProfile != null ? runtimeProfile.Stats.TurnSpeed : EnemyRuntimeStats.Default.TurnSpeed;
-            Quaternion target = Quaternion.LookRotation(direction.normalized, Vector3.up);
-            root.rotation = Quaternion.RotateTowards(root.rotation, target, turnSpeed * Time.deltaTime);
+            Quaternion targetRotation = Quaternion.LookRotation(direction.normalized, Vector3.up);
+            root.rotation = Quaternion.RotateTowards(root.rotation, targetRotation, turnSpeed * Time.deltaTime);
         }
 
         /// <summary>
