@@ -121,15 +121,15 @@ namespace Sytatia
             if (attractedBody == null || Ctx.restPos == null)
                 return;
 
-            float startingCruiseSpeed = Mathf.Min(Ctx.AttractionCruiseVelocity, Ctx.InitialAttractionVelocity);
-            float closingMinimumSpeed = Mathf.Min(Ctx.MinimumAttractionVelocity, startingCruiseSpeed);
+            float cruiseSpeed = Mathf.Min(Ctx.AttractionCruiseVelocity, Ctx.InitialAttractionVelocity);
+            float closingMinimumSpeed = Mathf.Min(Ctx.MinimumAttractionVelocity, cruiseSpeed);
             float distanceToRestPos = Vector3.Distance(
                 attractedBody.position,
                 Ctx.restPos.transform.position);
             float distanceScale = GetDistanceVelocityScale(distanceToRestPos);
             float ceilingVelocity = Mathf.Lerp(
                 closingMinimumSpeed,
-                startingCruiseSpeed,
+                cruiseSpeed,
                 distanceScale);
 
             currentTargetVelocity = Mathf.MoveTowards(
@@ -156,7 +156,7 @@ namespace Sytatia
                 ? currentTargetDelta.normalized * currentTargetVelocity
                 : Vector3.zero;
             Vector3 steeringAcceleration = (targetVelocity - attractedBody.linearVelocity) / Time.fixedDeltaTime;
-            steeringAcceleration = Vector3.ClampMagnitude(steeringAcceleration, Ctx.AttractionForce);
+            steeringAcceleration = Vector3.ClampMagnitude(steeringAcceleration, Ctx.AttractionSteeringAcceleration);
 
             attractedBody.AddForce(steeringAcceleration, ForceMode.Acceleration);
         }
@@ -178,16 +178,16 @@ namespace Sytatia
 
         private void ApplyInitialVelocity()
         {
-            float startingCruiseSpeed = Mathf.Max(
+            float launchSpeed = Mathf.Max(
                 Ctx.InitialAttractionVelocity,
                 Ctx.AttractionCruiseVelocity);
             float closingMinimumSpeed = Mathf.Min(
                 Ctx.MinimumAttractionVelocity,
-                startingCruiseSpeed);
+                launchSpeed);
 
             currentTargetVelocity = Mathf.Lerp(
                 closingMinimumSpeed,
-                startingCruiseSpeed,
+                launchSpeed,
                 GetDistanceVelocityScale(pathDistance));
 
             float previewDistance = currentTargetVelocity * Time.fixedDeltaTime;

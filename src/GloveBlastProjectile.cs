@@ -31,7 +31,7 @@ namespace Sytatia
 
         private Rigidbody rb;
         private SphereCollider collisionCollider;
-        private readonly RaycastHit[] sweepHits = new RaycastHit[16];
+        private readonly RaycastHit[] sweepHits = new RaycastHit[MaxSweepHits];
         private GameObject instigator;
         private readonly HashSet<GameObject> outerPushTargets = new HashSet<GameObject>();
         private readonly HashSet<GameObject> innerDamageTargets = new HashSet<GameObject>();
@@ -62,9 +62,9 @@ namespace Sytatia
             Force = force;
             this.instigator = instigator;
 
-            float scaledBonus = 1f + radiusChargeBonus * chargeNormalized;
-            if (outerField != null) outerField.SetRadius(outerRadius * scaledBonus);
-            if (innerField != null) innerField.SetRadius(innerRadius * scaledBonus);
+            float radiusScale = 1f + radiusChargeBonus * chargeNormalized;
+            if (outerField != null) outerField.SetRadius(outerRadius * radiusScale);
+            if (innerField != null) innerField.SetRadius(innerRadius * radiusScale);
 
             rb.linearVelocity = velocity;
             Destroy(gameObject, lifetime);

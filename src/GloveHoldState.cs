@@ -191,11 +191,11 @@ namespace Sytatia
                 accumulatedHoverSpin = 0f;
             }
 
-            Quaternion authoredRotation = holdProfile != null && holdProfile.OverrideRotation
+            Quaternion heldLocalRotation = holdProfile != null && holdProfile.OverrideRotation
                 ? holdProfile.LocalHeldRotation
                 : rotationOffsetFromHoldPoint;
             Quaternion spinRotation = Quaternion.AngleAxis(accumulatedHoverSpin, Vector3.up);
-            Ctx.heldObject.transform.rotation = Ctx.restPos.transform.rotation * authoredRotation * spinRotation;
+            Ctx.heldObject.transform.rotation = Ctx.restPos.transform.rotation * heldLocalRotation * spinRotation;
         }
     }
 }

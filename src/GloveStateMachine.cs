@@ -196,7 +196,7 @@ namespace Sytatia
         public bool EnterAttract { get => enterAttract; set => enterAttract = value; }
         public bool EnterCharge { get => enterCharge; set => enterCharge = value; }
         public float EquipWaitTime => equipWaitTime;
-        public float AttractionForce => attractionSteeringAcceleration;
+        public float AttractionSteeringAcceleration => attractionSteeringAcceleration;
         public float MinimumAttractionVelocity => minimumAttractionVelocity;
         public float InitialAttractionVelocity => initialAttractionVelocity;
         public float FullAttractionVelocityDistance => fullAttractionVelocityDistance;
@@ -336,8 +336,8 @@ namespace Sytatia
 
             int hitCount = Physics.SphereCastNonAlloc(o, castRadius, d, detectionHits, detectDistance,
                 attractableLayer, QueryTriggerInteraction.Collide);
-            float bestLateral = float.PositiveInfinity;
-            float bestDistance = float.PositiveInfinity;
+            float bestLateralSqrDistance = float.PositiveInfinity;
+            float bestForwardDistance = float.PositiveInfinity;
             for (int i = 0; i < hitCount; i++)
             {
                 RaycastHit candidateHit = detectionHits[i];
@@ -347,15 +347,15 @@ namespace Sytatia
                 Vector3 center = candidateHit.collider.bounds.center;
                 float forwardDistance = Mathf.Clamp(Vector3.Dot(center - o, d), 0f, detectDistance);
                 Vector3 centerline = o + d * forwardDistance;
-                float lateralDistance = (center - centerline).sqrMagnitude;
-                bool closerToCenter = lateralDistance < bestLateral;
-                bool equalLateralNearerPlayer = Mathf.Approximately(lateralDistance, bestLateral) &&
-                                                forwardDistance < bestDistance;
+                float lateralSqrDistance = (center - centerline).sqrMagnitude;
+                bool closerToCenter = lateralSqrDistance < bestLateralSqrDistance;
+                bool equalLateralNearerPlayer = Mathf.Approximately(lateralSqrDistance, bestLateralSqrDistance) &&
+                                                forwardDistance < bestForwardDistance;
                 if (!closerToCenter && !equalLateralNearerPlayer)
                     continue;
 
-                bestLateral = lateralDistance;
-                bestDistance = forwardDistance;
+                bestLateralSqrDistance = lateralSqrDistance;
+                bestForwardDistance = forwardDistance;
                 detectedObject = candidate;
             }
 
@@ -769,9 +769,9 @@ namespace Sytatia
                 body.gameObject);
             body.isKinematic = false;
 
-            CurvedRigidbodyFlight spline = body.GetComponent<CurvedRigidbodyFlight>();
-            if (spline != null)
-                spline.CancelFlight();
+            CurvedRigidbodyFlight flight = body.GetComponent<CurvedRigidbodyFlight>();
+            if (flight != null)
+                flight.CancelFlight();
 
             if (dualBladeLaunchSpeed <= Mathf.Epsilon ||
                 launchDirection.sqrMagnitude <= Mathf.Epsilon)

@@ -102,7 +102,7 @@ namespace Sytatia {
             previousInterpolation = body.interpolation;
             previousCollisionMode = body.collisionDetectionMode;
 
-            Vector3 inward = impact.Normal.normalized;
+            Vector3 outwardNormal = impact.Normal.normalized;
             var finalRotation = transform.rotation;
             var cuttingPoint = impact.Point - transform.position;
             if (embeddingPoint != null && embeddingPoint.IsChildOf(transform)) {
@@ -110,7 +110,7 @@ namespace Sytatia {
                 if (alignPointToThrow) {
                     var targetForward = impact.SourceVelocity.sqrMagnitude > 0.0001f
                         ? impact.SourceVelocity.normalized
-                        : -inward;
+                        : -outwardNormal;
                     var targetUp = Vector3.ProjectOnPlane(Vector3.up, targetForward);
                     if (targetUp.sqrMagnitude < 0.0001f) {
                         targetUp = Vector3.ProjectOnPlane(Vector3.forward, targetForward);
@@ -120,26 +120,26 @@ namespace Sytatia {
                         localUpDirection, Vector3.forward);
                     if (localUp.sqrMagnitude < 0.0001f) localUp = Vector3.up;
 
-                    var currentPoint = Quaternion.LookRotation(
+                    var currentPointRotation = Quaternion.LookRotation(
                         embeddingPoint.forward,
                         embeddingPoint.TransformDirection(localUp));
-                    var desiredPoint = Quaternion.LookRotation(
+                    var desiredPointRotation = Quaternion.LookRotation(
                         targetForward, targetUp);
-                    var delta = desiredPoint * Quaternion.Inverse(currentPoint);
+                    var delta = desiredPointRotation * Quaternion.Inverse(currentPointRotation);
                     finalRotation = delta * finalRotation;
                     cuttingPoint = delta * cuttingPoint;
                 }
             }
             embeddedDepth = Mathf.Max(0f, penetrationDepth);
-            var embedPosition = impact.Point - inward * embeddedDepth - cuttingPoint;
+            var embedPosition = impact.Point - outwardNormal * embeddedDepth - cuttingPoint;
 
             targetCollider = impact.HitCollider;
             target = targetCollider.transform;
             targetBreakable = breakable;
             localPosition = target.InverseTransformPoint(embedPosition);
             localRotation = Quaternion.Inverse(target.rotation) * finalRotation;
-            localOutwardNormal = target.InverseTransformDirection(inward);
-            lastOutwardNormal = inward;
+            localOutwardNormal = target.InverseTransformDirection(outwardNormal);
+            lastOutwardNormal = outwardNormal;
 
             body.linearVelocity = Vector3.zero;
             body.angularVelocity = Vector3.zero;
