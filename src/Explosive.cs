@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Sytatia
 {
     /// <summary>
-    /// Breakable object that emits an immediate radial explosion when its shared Breakable death is reached.
+    /// Breakable object that emits an immediate radial explosion when it breaks.
     /// </summary>
     [DisallowMultipleComponent]
     public class Explosive : Breakable

@@ -52,18 +52,18 @@ namespace Sytatia
                 return;
 
             DualBladeStateMachine dbsm = GetComponent<DualBladeStateMachine>();
-            Arsenal am = GetComponent<Arsenal>();
+            Arsenal arsenal = GetComponent<Arsenal>();
 
             if (!CurrentGuns.Contains(gun))
                 CurrentGuns.Add(gun);
 
-            if (am.currentMode == Arsenal.WeaponMode.DualBlade && dbsm != null)
+            if (arsenal.currentMode == Arsenal.WeaponMode.DualBlade && dbsm != null)
             {
                 dbsm.Despawn(dbsm.ActiveDualBladeScriptable);
             }
-            am.lastID = am.currentID;
-            am.currentID = gun.ID;
-            am.currentMode = Arsenal.WeaponMode.Gun;
+            arsenal.lastID = arsenal.currentID;
+            arsenal.currentID = gun.ID;
+            arsenal.currentMode = Arsenal.WeaponMode.Gun;
             ActiveGunScriptable = gun;
         }
 
@@ -99,8 +99,8 @@ namespace Sytatia
                 ? ActiveGunScriptable.ID
                 : -1;
 
-            Arsenal am = GetComponent<Arsenal>();
-            data.currentID = am != null ? am.currentID : -1;
+            Arsenal arsenal = GetComponent<Arsenal>();
+            data.currentID = arsenal != null ? arsenal.currentID : -1;
         }
 
         public void LoadData(GunSaveData data)
@@ -138,21 +138,21 @@ namespace Sytatia
 
             // The weapon out at save time comes back: the active gun, otherwise the blades if
             // they were restored before this call.
-            Arsenal am = GetComponent<Arsenal>();
-            if (am == null)
+            Arsenal arsenal = GetComponent<Arsenal>();
+            if (arsenal == null)
                 return;
 
             DualBladeStateMachine dbsm = GetComponent<DualBladeStateMachine>();
-            am.currentID = data.currentID;
+            arsenal.currentID = data.currentID;
             if (ActiveGunScriptable != null)
             {
                 if (dbsm != null && dbsm.ActiveDualBladeScriptable != null)
                     dbsm.Despawn(dbsm.ActiveDualBladeScriptable);
-                am.currentMode = Arsenal.WeaponMode.Gun;
+                arsenal.currentMode = Arsenal.WeaponMode.Gun;
             }
             else if (dbsm != null && dbsm.ActiveDualBladeScriptable != null)
             {
-                am.currentMode = Arsenal.WeaponMode.DualBlade;
+                arsenal.currentMode = Arsenal.WeaponMode.DualBlade;
             }
         }
         #endregion

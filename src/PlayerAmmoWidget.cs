@@ -31,7 +31,7 @@ namespace Sytatia
                 return;
             }
 
-            ammoText.SetText($"{Mathf.RoundToInt(current)} / " + $"{Mathf.RoundToInt(maximum)}");
+            ammoText.SetText($"{Mathf.RoundToInt(current)} / {Mathf.RoundToInt(maximum)}");
         }
 
         protected override void OnSourceUnbound()

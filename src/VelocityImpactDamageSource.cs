@@ -126,7 +126,7 @@ namespace Sytatia
             float selfDamageAmount = config.SelfDamageAtFullSpeed * damageScale;
             bool sharp = behavior == VelocityImpactBehavior.Sharp;
             DamageType incomingType = sharp ? DamageType.Impact | DamageType.Slash : DamageType.Impact;
-            DamageType physicalMask = sharp
+            DamageType presentationType = sharp
                 ? DamageType.Slash
                 : DamageType.Impact;
             var damage = new DamageInfo(
@@ -138,7 +138,7 @@ namespace Sytatia
                 gameObject,
                 Instigator,
                 Vector3.zero,
-                physicalMask);
+                presentationType);
 
             impact.MarkPresentationHandled();
             HitDefenseResult defenseResult;
@@ -183,10 +183,10 @@ namespace Sytatia
             if (defenseResult.Outcome != HitDefenseOutcome.Blocked &&
                 defenseResult.Outcome != HitDefenseOutcome.Parried) return;
 
-            Vector3 surface = impact.Normal.sqrMagnitude > Mathf.Epsilon
+            Vector3 surfaceNormal = impact.Normal.sqrMagnitude > Mathf.Epsilon
                 ? impact.Normal.normalized
                 : -impact.Direction;
-            if (surface.sqrMagnitude <= Mathf.Epsilon) return;
+            if (surfaceNormal.sqrMagnitude <= Mathf.Epsilon) return;
 
             Rigidbody receiver = hitCollider.attachedRigidbody;
             if (receiver != null && !receiver.isKinematic)
@@ -197,13 +197,13 @@ namespace Sytatia
                 {
                     Vector3 receiverBefore = receiverReporter.VelocityBeforePhysics;
                     Vector3 receiverAfter = receiver.linearVelocity;
-                    float beforeAlongSurface = Vector3.Dot(receiverBefore, surface);
-                    float afterAlongSurface = Vector3.Dot(receiverAfter, surface);
-                    float resistedAlongSurface = Mathf.Lerp(
-                        beforeAlongSurface,
-                        afterAlongSurface,
+                    float normalSpeedBefore = Vector3.Dot(receiverBefore, surfaceNormal);
+                    float normalSpeedAfter = Vector3.Dot(receiverAfter, surfaceNormal);
+                    float resistedNormalSpeed = Mathf.Lerp(
+                        normalSpeedBefore,
+                        normalSpeedAfter,
                         defenseResult.CollisionImpulseMultiplier);
-                    receiver.linearVelocity += surface * (resistedAlongSurface - afterAlongSurface);
+                    receiver.linearVelocity += surfaceNormal * (resistedNormalSpeed - normalSpeedAfter);
                 }
             }
 
@@ -211,16 +211,15 @@ namespace Sytatia
             if (sourceBody == null) sourceBody = GetComponent<Rigidbody>();
             if (sourceBody == null || sourceBody.isKinematic) return;
 
-            Vector3 tangentialVelocity = Vector3.ProjectOnPlane(sourceBody.linearVelocity, surface);
+            Vector3 tangentialVelocity = Vector3.ProjectOnPlane(sourceBody.linearVelocity, surfaceNormal);
             float reboundSpeed = impact.SourceClosingSpeed * defenseResult.SourceReboundSpeedMultiplier;
-            sourceBody.linearVelocity = tangentialVelocity + surface * reboundSpeed;
+            sourceBody.linearVelocity = tangentialVelocity + surfaceNormal * reboundSpeed;
         }
 
         private bool IsInstigatorCollider(Collider other)
         {
             if (Instigator == null || other == null) return false;
-            var instigatorTransform = Instigator.transform;
-            return other.gameObject == Instigator || other.transform.IsChildOf(instigatorTransform);
+            return other.gameObject == Instigator || other.transform.IsChildOf(Instigator.transform);
         }
 
         private void ApplySelfDamage(
