@@ -631,16 +631,15 @@ namespace Sytatia
         public void Pickup(DualBladeScriptableObject dualBlade)
         {
             GunStateMachine gsm = GetComponent<GunStateMachine>();
-            Arsenal am = GetComponent<Arsenal>();
 
-            if (am.currentMode == Arsenal.WeaponMode.Gun)
+            if (arsenal.currentMode == Arsenal.WeaponMode.Gun)
             {
                 gsm.Despawn(gsm.ActiveGunScriptable);
             }
-            am.lastID = am.currentID;
-            am.currentID = -1;//set temporarily because nothing is Spawned yet. Scriptable Cant be grabbed.
+            arsenal.lastID = arsenal.currentID;
+            arsenal.currentID = -1;//set temporarily because nothing is Spawned yet. Scriptable Cant be grabbed.
             DualBladeScriptable = dualBlade;
-            am.currentMode = Arsenal.WeaponMode.DualBlade;
+            arsenal.currentMode = Arsenal.WeaponMode.DualBlade;
             SetupDualBlade();
             NotifyDashResourceChanged();
         }
